@@ -52,7 +52,7 @@ internal static class EditMode
 
         // A hand edit to the layout file takes effect the moment edit mode opens, not at the
         // next game start
-        if (LayoutStore.ReloadIfChangedOnDisk()) ElementRegistry.ApplyAll(refresh: true);
+        if (LayoutStore.ReloadIfChangedOnDisk()) ElementRegistry.ApplyAll(clamp: true);
 
         // Make sure the inactive canvases are up before entering, so the overlay pass sees the
         // elements edit mode cares most about

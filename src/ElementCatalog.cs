@@ -263,7 +263,7 @@ namespace DraggableUI
         private static void RegisterBetterArcheryQuiver(Hud hud, bool final)
         {
             PluginInfo info;
-            if (!OtherMods.BetterArcheryQuiverOn || !OtherMods.TryGet("example.mods.betterarchery", out info)) return;
+            if (!OtherMods.BetterArcheryQuiverOn || !OtherMods.TryGet(OtherMods.BetterArcheryGuid, out info)) return;
 
             // Already registered by an earlier pass; registering again would replace it.
             if (ElementRegistry.Find("BetterArcheryQuiverHud") != null) return;

@@ -27,34 +27,34 @@ namespace DraggableUI
         /// <summary>Item type of each equipment cell, in cell order.</summary>
         public static readonly ItemDrop.ItemData.ItemType[] EquipmentTypes =
         {
-            ItemDrop.ItemData.ItemType.Shield,
-            ItemDrop.ItemData.ItemType.OneHandedWeapon,
-            ItemDrop.ItemData.ItemType.TwoHandedWeapon,
+            ItemDrop.ItemData.ItemType.Helmet,
             ItemDrop.ItemData.ItemType.Chest,
             ItemDrop.ItemData.ItemType.Legs,
-            ItemDrop.ItemData.ItemType.Helmet,
+            ItemDrop.ItemData.ItemType.Shoulder,
+            ItemDrop.ItemData.ItemType.Utility,
+            ItemDrop.ItemData.ItemType.Trinket,
         };
 
         /// <summary>Caption for each equipment cell, in EquipmentTypes order.</summary>
         public static readonly string[] EquipmentLabels =
         {
-            "Shld",
-            "1H",
-            "2H",
+            "Helm",
             "Chest",
             "Legs",
-            "Helm",
+            "Cape",
+            "Util",
+            "Trink",
         };
 
         /// <summary>Hover names for the equipment cells, in EquipmentTypes order.</summary>
         public static readonly string[] EquipmentWords =
         {
-            "Shield",
-            "One-handed weapon",
-            "Two-handed weapon",
+            "Helmet",
             "Chest armour",
             "Legs armour",
-            "Helmet",
+            "Cape",
+            "Utility item",
+            "Trinket",
         };
 
         /// <summary>True when this client runs the hidden rows.</summary>

@@ -19,7 +19,7 @@ namespace DraggableUI
         public const string PluginVersion = "1.1.1";
 
         /// <summary>
-        /// One Harmony instance keyed by the GUID, so UnpatchSelf in OnDestroy removes exactly the
+        /// One Harmony instance keyed by the GUID, so UnpatchAll(PluginGUID) in OnDestroy removes exactly the
         /// patches PatchAll applied.
         /// </summary>
         internal static readonly Harmony Harmony = new Harmony(PluginGUID);
@@ -261,7 +261,7 @@ namespace DraggableUI
         void OnDestroy()
         {
             // Removes only this plugin's patches, those owned by its GUID.
-            Harmony.UnpatchSelf();
+            Harmony.UnpatchAll(PluginGUID);
         }
     }
 }

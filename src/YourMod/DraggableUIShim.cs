@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using BepInEx;
 using BepInEx.Bootstrap;
 using UnityEngine;
 

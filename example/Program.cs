@@ -1,0 +1,108 @@
+// The example host: does what the mod loader and the game do, so the mod runs here from its real
+// start (Plugin.Awake), and reads lines from standard input that act as the keyboard, the mouse,
+// the world and the game's console.
+using System;
+using System.Globalization;
+using System.IO;
+using BepInEx;
+using BepInEx.Bootstrap;
+using UnityEngine;
+
+namespace ExampleHost
+{
+    public static class Host
+    {
+        /// <summary>Frames run after each line, so what it started can settle.</summary>
+        private const int FramesPerLine = 3;
+
+        public static int Main(string[] args)
+        {
+            string config = null;
+            bool betterArchery = false;
+            for (int i = 0; i < args.Length; i++)
+            {
+                if (args[i] == "--config" && i + 1 < args.Length) config = args[++i];
+                else if (args[i] == "--with-betterarchery") betterArchery = true;
+            }
+            Start(config ?? Path.Combine(Path.GetTempPath(), "draggableui-" + Guid.NewGuid().ToString("N")), betterArchery);
+            string line;
+            while ((line = System.Console.ReadLine()) != null && line.Trim() != "quit") Run(line);
+            return 0;
+        }
+
+        /// <summary>The loader's part, then the game's: plugins load, the world is built, frames run.</summary>
+        public static void Start(string configDir, bool withBetterArchery)
+        {
+            Directory.CreateDirectory(configDir);
+            Paths.ConfigPath = configDir;
+            Chainloader.LoadPlugin(typeof(DraggableUI.Plugin));
+            if (withBetterArchery) Chainloader.LoadPlugin(typeof(BetterArchery.BetterArcheryPlugin));
+            Chainloader.LoadPlugin(typeof(ExampleMod));
+            GameWorld.Build();
+            EngineLoop.RunFrames(FramesPerLine);
+        }
+
+        /// <summary>One line typed into the host: a device line, a world line or a console line.</summary>
+        public static void Run(string line)
+        {
+            line = line.Trim();
+            if (line.Length == 0) return;
+            string[] w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            switch (w[0])
+            {
+                case "key":
+                    Input.SetKey(Key(w[1]), true);
+                    if (Key(w[1]) == KeyCode.Return || Key(w[1]) == KeyCode.KeypadEnter) Input.AddText("\n");
+                    if (Key(w[1]) == KeyCode.Backspace) Input.AddText("\b");
+                    EngineLoop.RunFrame();
+                    Input.SetKey(Key(w[1]), false);
+                    break;
+                case "hold": Input.SetKey(Key(w[1]), true); break;
+                case "release": Input.SetKey(Key(w[1]), false); break;
+                case "mouse": Input.SetMousePosition(Point(w, 1)); break;
+                case "click":
+                    Input.SetMousePosition(Point(w, 1));
+                    EngineLoop.RunFrame();
+                    Press(Button(w, 3), 1);
+                    break;
+                case "drag":
+                    Vector2 from = Point(w, 1), to = Point(w, 3);
+                    Input.SetMousePosition(from);
+                    EngineLoop.RunFrame();
+                    Input.SetKey(Button(w, 5), true);
+                    EngineLoop.RunFrame();
+                    for (int i = 1; i <= 10; i++)
+                    {
+                        Input.SetMousePosition(Vector2.Lerp(from, to, i / 10f));
+                        EngineLoop.RunFrame();
+                    }
+                    Input.SetKey(Button(w, 5), false);
+                    break;
+                case "wheel": Input.AddScroll(Number(w[1])); break;
+                case "type": Input.AddText(line.Substring(4).TrimStart()); break;
+                case "screen": Screen.SetResolution((int)Number(w[1]), (int)Number(w[2]), true); break;
+                case "frames": EngineLoop.RunFrames((int)Number(w[1])); return;
+                case "show": GameWorld.Describe(w.Length > 1 ? line.Substring(4).Trim() : ""); return;
+                default:
+                    if (!GameWorld.RunWorldLine(line)) global::Console.instance.TryRunCommand(line);
+                    break;
+            }
+            EngineLoop.RunFrames(FramesPerLine);
+        }
+
+        private static void Press(KeyCode button, int frames)
+        {
+            Input.SetKey(button, true);
+            EngineLoop.RunFrames(frames);
+            Input.SetKey(button, false);
+        }
+
+        private static KeyCode Key(string name) => (KeyCode)Enum.Parse(typeof(KeyCode), name, true);
+
+        private static KeyCode Button(string[] w, int at) => w.Length > at && w[at] == "right" ? KeyCode.Mouse1 : KeyCode.Mouse0;
+
+        private static float Number(string text) => float.Parse(text, CultureInfo.InvariantCulture);
+
+        private static Vector2 Point(string[] w, int at) => new Vector2(Number(w[at]), Number(w[at + 1]));
+    }
+}
