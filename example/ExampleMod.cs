@@ -21,7 +21,7 @@ namespace ExampleHost
         private void Awake()
         {
             log = Logger;
-            harmony.PatchAll(typeof(ExampleMod));
+            harmony.Patch(AccessTools.Method(typeof(Hud), "Awake"), postfix: new HarmonyMethod(typeof(ExampleMod), nameof(BuildPiece)));
             bool listening = DraggableUIShim.AddPlacementListener(key => log.LogInfo("placement applied: " + key + "; " + Placement()));
             log.LogInfo("listening for placements: " + listening);
         }
@@ -31,7 +31,6 @@ namespace ExampleHost
         private static string Placement() => DraggableUIShim.TryGetPlacement(Guid, PieceKey, out Vector2 position, out float scale)
             ? "placement " + position + " x" + scale : "no placement";
 
-        [HarmonyPatch(typeof(Hud), "Awake"), HarmonyPostfix]
         private static void BuildPiece(Hud __instance)
         {
             var go = new GameObject("ExampleCompass", typeof(RectTransform), typeof(Image));

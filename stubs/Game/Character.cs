@@ -43,13 +43,9 @@ public partial class Character : MonoBehaviour
 
     public bool IsDead() => m_dead;
 
-    public string GetHoverName() => m_name;
-
     public float GetHealth() => m_health;
 
     public virtual float GetMaxHealth() => m_maxHealth;
-
-    public float GetHealthPercentage() => GetMaxHealth() > 0f ? m_health / GetMaxHealth() : 0f;
 
     public void SetMaxHealth(float health)
     {

@@ -1,5 +1,6 @@
 // Stand-in for the game's chat (Chat, a Terminal): Enter opens the input field, a typed line and Enter posts it,
 // Escape closes the field; the window shows while typing and for m_hideDelay seconds after the last line.
+using System.Runtime.CompilerServices;
 using TMPro;
 using UnityEngine;
 
@@ -12,6 +13,7 @@ public class Chat : Terminal
     public float m_hideDelay = 10f;
     public float m_hideTimer = 9999f;
 
+    [MethodImpl(MethodImplOptions.NoInlining)]
     private void Awake()
     {
         instance = this;
@@ -49,7 +51,7 @@ public class Chat : Terminal
 
     private void OnSubmit(string text)
     {
-        if (!string.IsNullOrWhiteSpace(text)) AddString("Player: " + text.Trim());
+        if (!string.IsNullOrWhiteSpace(text)) AddString((Player.m_localPlayer != null ? Player.m_localPlayer.GetPlayerName() : "Player") + ": " + text.Trim());
         CloseInput();
     }
 

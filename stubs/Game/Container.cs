@@ -9,7 +9,7 @@ public class Container : MonoBehaviour
     public void Setup(string name, int width, int height)
     {
         m_name = name;
-        m_inventory = new Inventory(name, width, height);
+        m_inventory = new Inventory(width, height);
     }
 
     public Inventory GetInventory() => m_inventory;

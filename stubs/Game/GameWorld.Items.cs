@@ -16,9 +16,13 @@ public static partial class GameWorld
         ("MeadHealthMinor", 3, 1, 100f), ("CookedMeat", 5, 1, 100f), ("Wood", 20, 1, 100f),
     };
 
-    /// <summary>The local player entering the world with their items, the sword in hand.</summary>
+    /// <summary>The world's item database, then the local player entering the world with their items, the sword in hand.</summary>
     public static Player BuildPlayer()
     {
+        if (ObjectDB.instance == null)
+        {
+            new GameObject("ObjectDB").AddComponent<ObjectDB>();
+        }
         Player player = SpawnPlayer(null);
         ItemDrop.ItemData sword = player.GetInventory().GetItem("Bronze sword");
         player.EquipItem(sword, false);
@@ -51,7 +55,7 @@ public static partial class GameWorld
         {
             foreach ((string name, int amount, int quality, float durability) in StartingItems)
             {
-                player.GetInventory().AddItem(ItemCatalog.Create(name, amount, quality, durability));
+                player.GetInventory().AddItem(ObjectDB.instance.CreateItem(name, amount, quality, durability));
             }
         }
         player.SetLocalPlayer();
@@ -144,23 +148,35 @@ public static partial class GameWorld
         return w.Length > at && float.TryParse(w[at].TrimEnd('%'), NumberStyles.Float, CultureInfo.InvariantCulture, out float value) ? value : fallback;
     }
 
+    /// <summary>Gives amount of an item (several stacks when it is more than one stack) as picked up.</summary>
     private static void Give(Player player, string[] w)
     {
-        ItemDrop.ItemData item = w.Length > 1 ? ItemCatalog.Create(w[1], (int)Number(w, 2, 1f), (int)Number(w, 3, 1f), Number(w, 4, 100f)) : null;
-        if (item == null)
+        ItemDrop.ItemData.SharedData kind = w.Length > 1 ? ObjectDB.instance.GetItem(w[1]) : null;
+        if (kind == null)
         {
-            Print("Usage: give NAME [amount] [quality] [durability%]; items: " + string.Join(", ", ItemCatalog.Names));
+            Print("Usage: give NAME [amount] [quality] [durability%]; items: " + string.Join(", ", ObjectDB.instance.GetItemNames()));
             return;
         }
-        int amount = item.m_stack;
-        if (player.Pickup(item))
+        int left = Mathf.Max(1, (int)Number(w, 2, 1f));
+        int given = 0;
+        List<Vector2i> cells = new List<Vector2i>();
+        while (left > 0)
         {
-            Print("Gave " + amount + " " + item.m_shared.m_name + (player.GetInventory().ContainsItem(item) ? " at " + item.m_gridPos : " (stacked)"));
+            ItemDrop.ItemData item = ObjectDB.instance.CreateItem(w[1], left, (int)Number(w, 3, 1f), Number(w, 4, 100f));
+            int amount = item.m_stack;
+            if (!player.Pickup(item))
+            {
+                break;
+            }
+            if (player.GetInventory().ContainsItem(item))
+            {
+                cells.Add(item.m_gridPos);
+            }
+            given += amount;
+            left -= amount;
         }
-        else
-        {
-            Print("No room for " + item.m_shared.m_name + ".");
-        }
+        Print("Gave " + given + " " + kind.m_name + (cells.Count > 0 ? " (new stacks at " + string.Join(" ", cells) + ")" : "")
+            + (left > 0 ? "; no room for " + left : "") + ".");
     }
 
     private static void OpenChest(Player player)
@@ -169,12 +185,12 @@ public static partial class GameWorld
         go.transform.position = player.transform.position + Vector3.forward * 2f;
         Container chest = go.AddComponent<Container>();
         chest.Setup("Chest", 5, 2);
-        chest.GetInventory().AddItem(ItemCatalog.Create("Wood", 30));
-        chest.GetInventory().AddItem(ItemCatalog.Create("ArrowFlint", 30));
-        chest.GetInventory().AddItem(ItemCatalog.Create("Raspberry", 10));
-        chest.GetInventory().AddItem(ItemCatalog.Create("MeadHealthMinor", 2));
-        chest.GetInventory().AddItem(ItemCatalog.Create("BeltStrength"));
-        chest.GetInventory().AddItem(ItemCatalog.Create("TrinketBronzeStamina"));
+        chest.GetInventory().AddItem(ObjectDB.instance.CreateItem("Wood", 30));
+        chest.GetInventory().AddItem(ObjectDB.instance.CreateItem("ArrowFlint", 30));
+        chest.GetInventory().AddItem(ObjectDB.instance.CreateItem("Raspberry", 10));
+        chest.GetInventory().AddItem(ObjectDB.instance.CreateItem("MeadHealthMinor", 2));
+        chest.GetInventory().AddItem(ObjectDB.instance.CreateItem("BeltStrength"));
+        chest.GetInventory().AddItem(ObjectDB.instance.CreateItem("TrinketBronzeStamina"));
         InventoryGui.instance.Show(chest);
         Print("Opened a chest with " + chest.GetInventory().NrOfItems() + " items.");
     }
@@ -209,7 +225,7 @@ public static partial class GameWorld
 
     private static void UseLine(Player player, string verb, string[] w)
     {
-        ItemDrop.ItemData.SharedData kind = w.Length > 1 ? ItemCatalog.Find(w[1]) : null;
+        ItemDrop.ItemData.SharedData kind = w.Length > 1 ? ObjectDB.instance.GetItem(w[1]) : null;
         ItemDrop.ItemData item = kind != null ? player.GetInventory().GetAllItems().Find(i => i.m_shared == kind) : null;
         if (item == null)
         {

@@ -51,6 +51,8 @@ public partial class Hud : MonoBehaviour
 
     /// <summary>Where the stamina bar moves while the eitr bar is shown beside it.</summary>
     public Vector2 m_staminaEitrShift = new Vector2(-200f, 0f);
+    /// <summary>How far the stamina bar rises while the ship HUD or the build HUD is up.</summary>
+    public Vector2 m_staminaRaise = new Vector2(0f, 40f);
     /// <summary>Seconds a full bar stays before it fades.</summary>
     public float m_barHideDelay = 2f;
     public float m_fadeSpeed = 3f;
@@ -125,7 +127,8 @@ public partial class Hud : MonoBehaviour
         float stamina = player.GetStamina();
         float max = player.GetMaxStamina();
         SetBar(m_staminaBar2Fast, stamina, max);
-        m_staminaBar2Root.anchoredPosition = m_staminaBasePos + (player.GetMaxEitr() > 0f ? m_staminaEitrShift : Vector2.zero);
+        m_staminaBar2Root.anchoredPosition = m_staminaBasePos + (player.GetMaxEitr() > 0f ? m_staminaEitrShift : Vector2.zero)
+            + (m_shipHudRoot.activeSelf || m_buildHud.activeSelf ? m_staminaRaise : Vector2.zero);
         m_staminaFullTime = stamina >= max ? m_staminaFullTime + dt : 0f;
         m_staminaAnimator.SetBool("Visible", m_staminaFullTime < m_barHideDelay);
     }

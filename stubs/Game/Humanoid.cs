@@ -28,7 +28,7 @@ public class Humanoid : Character
     protected override void Awake()
     {
         base.Awake();
-        m_inventory = new Inventory("Inventory", 8, 4);
+        m_inventory = new Inventory(8, 4);
         m_inventory.m_onChanged += OnInventoryChanged;
     }
 

@@ -10,19 +10,15 @@ public class Inventory
     public List<ItemDrop.ItemData> m_inventory = new List<ItemDrop.ItemData>();
     /// <summary>Fired by Changed after every change.</summary>
     public Action m_onChanged;
-    private readonly string m_name;
     private int m_width;
     private int m_height;
     private float m_totalWeight;
 
-    public Inventory(string name, int width, int height)
+    public Inventory(int width, int height)
     {
-        m_name = name;
         m_width = width;
         m_height = height;
     }
-
-    public string GetName() => m_name;
 
     public int GetWidth() => m_width;
 
@@ -330,12 +326,6 @@ public class Inventory
     }
 
     public bool RemoveOneItem(ItemDrop.ItemData item) => RemoveItem(item, 1);
-
-    public void RemoveAll()
-    {
-        m_inventory.Clear();
-        Changed();
-    }
 
     /// <summary>
     /// Recomputes the total weight (unless keepWeight) and fires m_onChanged (unless quiet), so the owner and the

@@ -16,6 +16,7 @@ public partial class InventoryGui : MonoBehaviour
     public RectTransform m_info;
     public RectTransform m_container;
     public TextMeshProUGUI m_containerName;
+    public TextMeshProUGUI m_weight;
     public Button m_takeAllButton;
     public Button m_stackAllButton;
     public Button m_skillsButton;
@@ -55,7 +56,9 @@ public partial class InventoryGui : MonoBehaviour
             if (IsVisible()) Hide();
             else if (player != null && !player.IsDead()) Show(null);
         }
-        if (IsVisible()) UpdateItems();
+        if (!IsVisible()) return;
+        UpdateItems();
+        m_weight.text = Mathf.CeilToInt(player.GetInventory().GetTotalWeight()) + "/" + Mathf.CeilToInt(player.GetMaxCarryWeight());
     }
 
     /// <summary>Opens the inventory, with a container's panel when one is given.</summary>

@@ -1,15 +1,25 @@
-// Stand-in for the game's item database (its item prefabs): a small catalogue of items by prefab name with plausible
-// stats, shared by every item of a kind as the game shares an item's SharedData.
+// Stand-in for the game's item database ObjectDB (ObjectDB.instance, present once a world is loaded): a small catalogue
+// of items by prefab name with plausible stats, shared by every item of a kind as the game shares an item's SharedData.
 using System.Collections.Generic;
 using UnityEngine;
 using Type = ItemDrop.ItemData.ItemType;
 
-public static class ItemCatalog
+public class ObjectDB : MonoBehaviour
 {
-    private static readonly Dictionary<string, ItemDrop.ItemData.SharedData> items = new Dictionary<string, ItemDrop.ItemData.SharedData>();
+    public static ObjectDB instance;
+    private readonly Dictionary<string, ItemDrop.ItemData.SharedData> items = new Dictionary<string, ItemDrop.ItemData.SharedData>();
 
-    static ItemCatalog()
+    private void OnDestroy()
     {
+        if (instance == this)
+        {
+            instance = null;
+        }
+    }
+
+    private void Awake()
+    {
+        instance = this;
         Add("SwordBronze", "Bronze sword", Type.OneHandedWeapon, 1, 4, 0.8f, 200f);
         Add("ShieldWood", "Wood shield", Type.Shield, 1, 4, 4f, 200f);
         Add("BowFineWood", "Fine bow", Type.Bow, 1, 4, 1f, 100f);
@@ -29,7 +39,7 @@ public static class ItemCatalog
         Add("TrophyDeer", "Deer trophy", Type.Trophy, 20, 1, 2f, 0f);
     }
 
-    private static ItemDrop.ItemData.SharedData Add(string prefab, string name, Type type, int maxStack, int maxQuality, float weight, float durability)
+    private ItemDrop.ItemData.SharedData Add(string prefab, string name, Type type, int maxStack, int maxQuality, float weight, float durability)
     {
         ItemDrop.ItemData.SharedData shared = new ItemDrop.ItemData.SharedData
         {
@@ -55,10 +65,10 @@ public static class ItemCatalog
         return shared;
     }
 
-    public static IEnumerable<string> Names => items.Keys;
+    public IEnumerable<string> GetItemNames() => items.Keys;
 
     /// <summary>The kind by prefab name or by its display name written without spaces, in any case.</summary>
-    public static ItemDrop.ItemData.SharedData Find(string name)
+    public ItemDrop.ItemData.SharedData GetItem(string name)
     {
         foreach (KeyValuePair<string, ItemDrop.ItemData.SharedData> pair in items)
         {
@@ -72,9 +82,9 @@ public static class ItemCatalog
     }
 
     /// <summary>A new item: amount capped by the stack size, quality by the maximum, durability as a share of the maximum.</summary>
-    public static ItemDrop.ItemData Create(string name, int amount = 1, int quality = 1, float durabilityPercent = 100f)
+    public ItemDrop.ItemData CreateItem(string name, int amount = 1, int quality = 1, float durabilityPercent = 100f)
     {
-        ItemDrop.ItemData.SharedData shared = Find(name);
+        ItemDrop.ItemData.SharedData shared = GetItem(name);
         if (shared == null)
         {
             return null;

@@ -77,6 +77,10 @@ public static class ItemsUi
     private static TMP_Text Text(GameObject parent, string name, Vector2 anchor, Vector2 position, float size, TextAlignmentOptions alignment)
     {
         TextMeshProUGUI text = Add<TextMeshProUGUI>(parent, name, anchor, position, new Vector2(SlotSize - 6f, 18f));
+        if (GameWorld.Font != null)
+        {
+            text.font = GameWorld.Font;
+        }
         text.fontSize = size;
         text.alignment = alignment;
         text.textWrappingMode = TextWrappingModes.NoWrap;

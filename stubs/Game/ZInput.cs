@@ -46,14 +46,15 @@ public static class ZInput
     public static bool IsGamepadActive() => gamepad;
 
     /// <summary>Once a frame (from Game.Update): a joystick button makes the gamepad the active device,
-    /// the mouse moving or a keyboard/mouse key makes it the mouse again.</summary>
+    /// the mouse moving or a mouse button makes it the mouse again.</summary>
     internal static void Update()
     {
         for (KeyCode key = KeyCode.JoystickButton0; key <= KeyCode.JoystickButton19; key++)
         {
             if (Input.GetKeyDown(key)) { gamepad = true; lastMouse = Input.mousePosition; return; }
         }
-        if (Input.mousePosition != lastMouse || (Input.anyKeyDown && gamepad)) gamepad = false;
+        if (Input.mousePosition != lastMouse || Input.GetMouseButtonDown(0) || Input.GetMouseButtonDown(1) || Input.GetMouseButtonDown(2))
+            gamepad = false;
         lastMouse = Input.mousePosition;
     }
 }

@@ -1,0 +1,98 @@
+using System.IO;
+using System.Linq;
+using HarmonyLib;
+using Xunit;
+
+namespace DraggableUI.Tests
+{
+    /// <summary>Jobs 1 to 4: load, registration, the console command, the layouts file.</summary>
+    public class StartTests
+    {
+        [Fact]
+        public void LoadBindsEverySettingRegistersTheCommandAndPatches()
+        {
+            using var host = new HostSession();
+            string cfg = File.ReadAllText(host.ConfigFile);
+            foreach (string line in new[] { "[General]", "EditModeShortcut = F4", "GridWheelModifier = LeftShift + LeftControl",
+                "[Scale]", "MinScale = 0.5", "[Clocks]", "FontSize = 20", "[ExtraSlots]", "FoodSlot3 = Alpha3 + LeftShift",
+                "UseBetterArcheryQuiver = false", "[ShipControls]", "FollowHelm = false", "# Acceptable value range: From 10 to 1000" })
+                Assert.Contains(line, cfg);
+            Assert.Equal(2, cfg.Split('\n').Count(l => l.Trim() == "Enabled = true"));
+            Assert.Contains("DraggableUI 1.1.1 loaded. Edit mode key: F4", host.Output);
+            Assert.Contains(typeof(Hud).GetMethod("Awake", AccessTools.all), Harmony.GetAllPatchedMethods());
+            Assert.Contains("layouts: \"Default\" (0)", host.Run("draggableui list"));
+        }
+
+        [Fact]
+        public void DisabledLoadsNothing()
+        {
+            string dir;
+            using (var first = new HostSession()) dir = first.ConfigDir;
+            string cfg = Path.Combine(dir, "privozo.draggableui.cfg");
+            string text = File.ReadAllText(cfg);
+            int at = text.IndexOf("Enabled = true", text.IndexOf("[General]"));
+            File.WriteAllText(cfg, text.Remove(at, 14).Insert(at, "Enabled = false"));
+            using var host = new HostSession(dir);
+            Assert.Contains("is disabled in the config; nothing is patched", host.Output);
+            Assert.DoesNotContain("DraggableUI:", host.Run("draggableui where"));
+            Assert.DoesNotContain(typeof(Hud).GetMethod("Awake", AccessTools.all), Harmony.GetAllPatchedMethods());
+        }
+
+        [Fact]
+        public void GamePiecesAreRegisteredAndSavedPlacementsApplied()
+        {
+            using var host = new HostSession();
+            string where = host.Run("draggableui where");
+            foreach (string key in new[] { "HealthPanel", "StaminaBar", "HotkeyBar", "Minimap", "MessageTopLeft", "Chat",
+                "KeyHints", "InventoryPanel", "CraftingPanel", "Trader", "ConnectPanel" })
+                Assert.Contains("DraggableUI: " + key + ":", where);
+
+            string dir = host.ConfigDir;
+            host.Dispose();
+            File.WriteAllText(Path.Combine(dir, "privozo.draggableui.layouts.json"),
+                "{\"version\":3,\"active\":\"Default\",\"layouts\":{\"Default\":{\"Minimap\":{\"x\":-300,\"y\":-40,\"scale\":1.5}}}}");
+            using var again = new HostSession(dir);
+            Assert.Contains("Minimap: at (-300, -40) x1.5", again.Run("draggableui where"));
+        }
+
+        [Fact]
+        public void ConsoleCommandsAnswer()
+        {
+            using var host = new HostSession();
+            Assert.Contains("Created layout \"Raid\"", host.Run("draggableui new Raid"));
+            Assert.Contains("Copied layout \"Raid\" to \"Copy\"", host.Run("draggableui clone Copy"));
+            Assert.Contains("Renamed layout \"Copy\" to \"Night Raid\"", host.Run("draggableui rename Night Raid"));
+            Assert.Contains("Layout \"Default\" is active.", host.Run("draggableui use Default"));
+            Assert.Contains("Deleted layout \"Night Raid\".", host.Run("draggableui delete Night Raid"));
+            Assert.Contains("reset (0 placement(s) forgotten)", host.Run("draggableui reset"));
+            Assert.Contains("DraggableUI: usage: draggableui use NAME", host.Run("draggableui use"));
+            Assert.Contains("DraggableUI: draggableui list | use NAME", host.Run("draggableui frobnicate"));
+            Assert.Contains("layouts: \"Default\" (0), \"Raid\" (0)", host.Run("draggableui list"));
+        }
+
+        [Fact]
+        public void LayoutsFileOutlastsARestartAndKeepsUnreadableFilesAside()
+        {
+            string dir;
+            using (var host = new HostSession())
+            {
+                dir = host.ConfigDir;
+                host.Run("draggableui new Raid");
+                Assert.Contains("\"Raid\"", File.ReadAllText(host.LayoutsFile));
+            }
+            using (var host = new HostSession(dir))
+                Assert.Contains("active layout \"Raid\"", host.Run("draggableui list"));
+
+            string file = Path.Combine(dir, "privozo.draggableui.layouts.json");
+            File.WriteAllText(file, "{ not json");
+            using (var host = new HostSession(dir))
+            {
+                Assert.Equal("{ not json", File.ReadAllText(file + ".bak"));
+                Assert.Contains("active layout \"Default\"", host.Run("draggableui list"));
+            }
+            File.WriteAllText(file, "{\"version\":2,\"layouts\":{}}");
+            using (var host = new HostSession(dir))
+                Assert.True(File.Exists(file + ".v2.bak"));
+        }
+    }
+}
