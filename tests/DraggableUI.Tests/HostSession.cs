@@ -43,7 +43,9 @@ namespace DraggableUI.Tests
         public void Dispose()
         {
             EngineLoop.Reset();
+            // What a new game process starts without: the loaded plugins and the mod's console command.
             Chainloader.PluginInfos.Clear();
+            Terminal.commands.Remove("draggableui");
             System.Console.SetOut(previous);
         }
     }

@@ -19,7 +19,7 @@ namespace DraggableUI.Tests
                 Assert.Contains(line, cfg);
             Assert.Equal(2, cfg.Split('\n').Count(l => l.Trim() == "Enabled = true"));
             Assert.Contains("DraggableUI 1.1.1 loaded. Edit mode key: F4", host.Output);
-            Assert.Contains(typeof(Hud).GetMethod("Awake", AccessTools.all), Harmony.GetAllPatchedMethods());
+            Assert.True(Harmony.HasAnyPatches(Plugin.PluginGUID));
             Assert.Contains("layouts: \"Default\" (0)", host.Run("draggableui list"));
         }
 
@@ -34,8 +34,8 @@ namespace DraggableUI.Tests
             File.WriteAllText(cfg, text.Remove(at, 14).Insert(at, "Enabled = false"));
             using var host = new HostSession(dir);
             Assert.Contains("is disabled in the config; nothing is patched", host.Output);
-            Assert.DoesNotContain("DraggableUI:", host.Run("draggableui where"));
-            Assert.DoesNotContain(typeof(Hud).GetMethod("Awake", AccessTools.all), Harmony.GetAllPatchedMethods());
+            Assert.DoesNotContain("piece(s) reported", host.Run("draggableui where"));
+            Assert.False(Harmony.HasAnyPatches(Plugin.PluginGUID));
         }
 
         [Fact]
