@@ -38,9 +38,10 @@ namespace ExampleHost
             root.SetParent(__instance.m_rootObject.transform, false);
             root.anchorMin = root.anchorMax = new Vector2(0.5f, 1f);
             root.sizeDelta = new Vector2(160f, 40f);
-            root.anchoredPosition = new Vector2(0f, -120f);
+            root.anchoredPosition = new Vector2(0f, -240f);
             var label = new GameObject("Label", typeof(RectTransform)).AddComponent<TextMeshProUGUI>();
             label.transform.SetParent(root, false);
+            label.rectTransform.sizeDelta = root.sizeDelta;
             label.text = "N";
             bool registered = DraggableUIShim.RegisterHudPiece(Guid, PieceKey, "Example compass", root);
             log.LogInfo("registered: " + registered + "; " + Placement()

@@ -71,9 +71,13 @@ namespace ExampleHost
                     EngineLoop.RunFrame();
                     Input.SetKey(Button(w, 5), true);
                     EngineLoop.RunFrame();
+                    // The first step just passes the event system's drag threshold, as a hand on a mouse does.
+                    Vector2 start = from + (to - from).normalized * Mathf.Min(11f, (to - from).magnitude);
+                    Input.SetMousePosition(start);
+                    EngineLoop.RunFrame();
                     for (int i = 1; i <= 10; i++)
                     {
-                        Input.SetMousePosition(Vector2.Lerp(from, to, i / 10f));
+                        Input.SetMousePosition(Vector2.Lerp(start, to, i / 10f));
                         EngineLoop.RunFrame();
                     }
                     Input.SetKey(Button(w, 5), false);

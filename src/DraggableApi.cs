@@ -26,7 +26,7 @@ public static class DraggableApi
     public const int ApiVersion = 2;
 
     /// <summary>Are DraggableUI's extra slots active right now?</summary>
-    public static bool ExtraSlotsActive => ExtraSlots.Active;
+    public static bool ExtraSlotsActive => IsAvailable && ExtraSlots.Active;
 
     /// <summary>
     /// What kind of extra slot (x, y) is; null where the extra slots are not active.
@@ -37,7 +37,7 @@ public static class DraggableApi
         {
             // Only reads the slot kind while extra slots are active; the enum name is returned as
             // a string so callers need no reference to the enum type.
-            return ExtraSlots.Active ? ExtraSlots.KindAt(new Vector2i(x, y)).ToString() : null;
+            return ExtraSlotsActive ? ExtraSlots.KindAt(new Vector2i(x, y)).ToString() : null;
         }
         catch (Exception e)
         {

@@ -106,13 +106,13 @@ internal static class DraggableUIShim
     }
 
     /// <summary>Subscribes to DraggableUI's PlacementApplied event by reflection. False when DraggableUI is not
-    /// loaded or has no such event; undone with RemovePlacementListener.</summary>
+    /// loaded or switched off, or has no such event; undone with RemovePlacementListener.</summary>
     public static bool AddPlacementListener(Action<string> listener) { return Subscribe(listener, true); }
     public static bool RemovePlacementListener(Action<string> listener) { return Subscribe(listener, false); }
 
     private static bool Subscribe(Action<string> listener, bool add)
     {
-        if (listener == null || !Resolve() || placementApplied == null)
+        if (listener == null || !IsAvailable || placementApplied == null)
         {
             return false;
         }

@@ -138,7 +138,7 @@ public static partial class GameWorld
     private static readonly Vector3[] corners = new Vector3[4];
 
     /// <summary>Prints each active object whose path contains the filter (every one when empty): path, screen rect,
-    /// scale, text, and how it is drawn when not plainly (alpha, graphic switched off).</summary>
+    /// scale, text, and how it is drawn when not plainly (alpha, an image's colour, graphic switched off).</summary>
     public static void Describe(string filter)
     {
         var roots = new List<Transform>();
@@ -193,11 +193,15 @@ public static partial class GameWorld
             else if (alpha < 0.995f) line.Append(" alpha ").Append(alpha.ToString("0.00", CultureInfo.InvariantCulture));
         }
         else if (groupAlpha < 0.995f) line.Append(" alpha ").Append(groupAlpha.ToString("0.00", CultureInfo.InvariantCulture));
+        Color c = graphic is Image && graphic.enabled ? graphic.color : Color.white;
+        if (c.r < 0.995f || c.g < 0.995f || c.b < 0.995f) line.Append(" colour ").Append(Hex(c.r)).Append(Hex(c.g)).Append(Hex(c.b));
         TMP_Text text = graphic as TMP_Text;
         if (text != null && !string.IsNullOrEmpty(text.text))
             line.Append(" \"").Append(text.text.Replace("\n", "\\n")).Append('"').Append(" size ").Append(N(text.fontSize));
         return line.ToString();
     }
+
+    private static string Hex(float channel) => Mathf.RoundToInt(channel * 255f).ToString("X2");
 
     private static string N(float value) => value.ToString("0.##", CultureInfo.InvariantCulture);
 }

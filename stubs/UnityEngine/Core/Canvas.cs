@@ -9,7 +9,6 @@ namespace UnityEngine
     public sealed class Canvas : Behaviour
     {
         public delegate void WillRenderCanvases();
-        public static event WillRenderCanvases preWillRenderCanvases;
         public static event WillRenderCanvases willRenderCanvases;
 
         private float m_ScaleFactor = 1f;
@@ -17,12 +16,7 @@ namespace UnityEngine
         public float scaleFactor { get => m_ScaleFactor; set => m_ScaleFactor = value > 0f ? value : m_ScaleFactor; }
         public int sortingOrder { get; set; }
         public bool overrideSorting { get; set; }
-        public bool pixelPerfect { get; set; }
         public Camera worldCamera { get; set; }
-        public float planeDistance { get; set; } = 100f;
-        public float referencePixelsPerUnit { get; set; } = 100f;
-        public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
 
         internal override void OnAttached()
         {
@@ -50,20 +44,10 @@ namespace UnityEngine
                 return c;
             }
         }
-        public Rect pixelRect
-        {
-            get
-            {
-                var root = rootCanvas;
-                if (root.renderMode == RenderMode.ScreenSpaceOverlay || root.worldCamera == null) return new Rect(0f, 0f, Screen.width, Screen.height);
-                return root.worldCamera.pixelRect;
-            }
-        }
 
         // Runs the registered canvas updates (layout and graphics rebuilds); the frame loop calls it after LateUpdate.
         public static void ForceUpdateCanvases()
         {
-            preWillRenderCanvases?.Invoke();
             willRenderCanvases?.Invoke();
         }
     }
@@ -80,26 +64,10 @@ namespace UnityEngine
     {
         private float m_Alpha = 1f;
         private Color m_Color = Color.white;
-        public bool cull { get; set; }
-        public bool cullTransparentMesh { get; set; }
         public float GetAlpha() => m_Alpha;
         public void SetAlpha(float alpha) => m_Alpha = alpha;
         public Color GetColor() => m_Color;
         public void SetColor(Color color) => m_Color = color;
-
-        // Own alpha times the enabled CanvasGroups above, stopping after one that ignores its parent groups.
-        public float GetInheritedAlpha()
-        {
-            float a = m_Alpha;
-            for (var t = transform; t != null; t = t.m_Parent)
-            {
-                bool stop = false;
-                foreach (var c in t.m_GameObject.m_Components)
-                    if (c is CanvasGroup g && !g.m_Destroyed && g.enabled) { a *= g.alpha; stop |= g.ignoreParentGroups; }
-                if (stop) break;
-            }
-            return a;
-        }
     }
 
     public static class RectTransformUtility

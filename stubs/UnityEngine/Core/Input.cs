@@ -54,9 +54,6 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => downNow.Contains(key);
         public static bool GetKeyUp(KeyCode key) => upNow.Contains(key);
-        public static bool GetKey(string name) => TryParse(name, out var k) && GetKey(k);
-        public static bool GetKeyDown(string name) => TryParse(name, out var k) && GetKeyDown(k);
-        public static bool GetKeyUp(string name) => TryParse(name, out var k) && GetKeyUp(k);
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
@@ -64,18 +61,6 @@ namespace UnityEngine
         public static Vector2 mouseScrollDelta => scroll;
         public static string inputString => text;
         public static bool anyKey => held.Count > 0;
-        public static bool anyKeyDown => downNow.Count > 0;
-        public static bool mousePresent => true;
-
-        private static bool TryParse(string name, out KeyCode key)
-        {
-            key = KeyCode.None;
-            if (string.IsNullOrEmpty(name)) return false;
-            string n = name.Trim();
-            if (n.Length == 1 && char.IsDigit(n[0])) { key = KeyCode.Alpha0 + (n[0] - '0'); return true; }
-            if (n.Length == 1 && char.IsLetter(n[0])) { key = KeyCode.A + (char.ToLowerInvariant(n[0]) - 'a'); return true; }
-            return Enum.TryParse(n.Replace(" ", ""), true, out key);
-        }
 
         internal static void BeginFrame()
         {
@@ -123,9 +108,7 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
         public static int frameCount { get; private set; }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float realtimeSinceStartup => (float)clock.Elapsed.TotalSeconds;
-        public static double timeAsDouble => time;
 
         internal static void Advance()
         {
@@ -166,34 +149,18 @@ namespace UnityEngine
         public static CursorLockMode lockState { get; set; } = CursorLockMode.None;
     }
 
-    public enum RuntimePlatform { WindowsPlayer = 2, LinuxPlayer = 13, OSXPlayer = 1 }
-
     public static class Application
     {
         public static bool isPlaying => true;
-        public static bool isFocused => true;
-        public static int targetFrameRate { get; set; } = -1;
         public static string productName { get; set; } = "";
         public static string version { get; set; } = "";
-        public static string persistentDataPath => System.IO.Path.GetTempPath();
-        public static RuntimePlatform platform => OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer
-            : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
-        public static event Action quitting;
-        public static void Quit() => quitting?.Invoke();
     }
 
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine(message);
-        public static void Log(object message, Object context) => Console.WriteLine(message);
-        public static void LogFormat(string format, params object[] args) => Console.WriteLine(format, args);
         public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
-        public static void LogWarning(object message, Object context) => LogWarning(message);
-        public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
         public static void LogError(object message) => Console.WriteLine("Error: " + message);
-        public static void LogError(object message, Object context) => LogError(message);
-        public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
         public static void LogException(Exception e) => Console.WriteLine("Exception: " + e);
-        public static void Assert(bool condition) { if (!condition) LogError("Assertion failed"); }
     }
 }

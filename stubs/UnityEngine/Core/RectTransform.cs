@@ -7,7 +7,6 @@ namespace UnityEngine
     public sealed class RectTransform : Transform
     {
         public enum Axis { Horizontal = 0, Vertical = 1 }
-        public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
 
         [NonSerialized] internal Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
         [NonSerialized] internal Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
@@ -18,16 +17,11 @@ namespace UnityEngine
 
         internal RectTransform() { }
 
-        public Vector2 anchorMin { get { Sync(); return m_AnchorMin; } set { m_AnchorMin = value; hasChanged = true; } }
-        public Vector2 anchorMax { get { Sync(); return m_AnchorMax; } set { m_AnchorMax = value; hasChanged = true; } }
-        public Vector2 pivot { get { Sync(); return m_Pivot; } set { m_Pivot = value; hasChanged = true; } }
-        public Vector2 sizeDelta { get { Sync(); return m_SizeDelta; } set { m_SizeDelta = value; hasChanged = true; } }
-        public Vector2 anchoredPosition { get { Sync(); return m_AnchoredPosition; } set { m_AnchoredPosition = value; hasChanged = true; } }
-        public Vector3 anchoredPosition3D
-        {
-            get { Sync(); return new Vector3(m_AnchoredPosition.x, m_AnchoredPosition.y, m_LocalPosition.z); }
-            set { m_AnchoredPosition = value; m_LocalPosition.z = value.z; hasChanged = true; }
-        }
+        public Vector2 anchorMin { get { Sync(); return m_AnchorMin; } set { m_AnchorMin = value; } }
+        public Vector2 anchorMax { get { Sync(); return m_AnchorMax; } set { m_AnchorMax = value; } }
+        public Vector2 pivot { get { Sync(); return m_Pivot; } set { m_Pivot = value; } }
+        public Vector2 sizeDelta { get { Sync(); return m_SizeDelta; } set { m_SizeDelta = value; } }
+        public Vector2 anchoredPosition { get { Sync(); return m_AnchoredPosition; } set { m_AnchoredPosition = value; } }
         public Vector2 offsetMin
         {
             get { Sync(); return m_AnchoredPosition - Vector2.Scale(m_SizeDelta, m_Pivot); }
@@ -36,7 +30,7 @@ namespace UnityEngine
                 var offset = value - offsetMin;
                 m_SizeDelta -= offset;
                 m_AnchoredPosition += Vector2.Scale(offset, Vector2.one - m_Pivot);
-                hasChanged = true;
+               
             }
         }
         public Vector2 offsetMax
@@ -47,7 +41,7 @@ namespace UnityEngine
                 var offset = value - offsetMax;
                 m_SizeDelta += offset;
                 m_AnchoredPosition += Vector2.Scale(offset, m_Pivot);
-                hasChanged = true;
+               
             }
         }
 
@@ -122,19 +116,5 @@ namespace UnityEngine
             sd[i] = size - ParentRect().size[i] * (m_AnchorMax[i] - m_AnchorMin[i]);
             sizeDelta = sd;
         }
-
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            int axis = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
-            bool end = edge == Edge.Top || edge == Edge.Right;
-            float a = end ? 1f : 0f;
-            m_AnchorMin[axis] = a;
-            m_AnchorMax[axis] = a;
-            m_SizeDelta[axis] = size;
-            m_AnchoredPosition[axis] = end ? -inset - size * (1f - m_Pivot[axis]) : inset + size * m_Pivot[axis];
-            hasChanged = true;
-        }
-
-        public void ForceUpdateRectTransforms() => Sync();
     }
 }

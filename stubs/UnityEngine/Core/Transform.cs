@@ -12,7 +12,6 @@ namespace UnityEngine
         [NonSerialized] internal Vector3 m_LocalPosition;
         [NonSerialized] internal Quaternion m_LocalRotation = Quaternion.identity;
         [NonSerialized] internal Vector3 m_LocalScale = Vector3.one;
-        public bool hasChanged { get; set; } = true;
 
         internal Transform() { }
 
@@ -21,10 +20,9 @@ namespace UnityEngine
         internal virtual Vector3 GetLocalPosition() { Sync(); return m_LocalPosition; }
         internal virtual void SetLocalPosition(Vector3 v) { m_LocalPosition = v; }
 
-        public Vector3 localPosition { get => GetLocalPosition(); set { SetLocalPosition(value); hasChanged = true; } }
-        public Quaternion localRotation { get { Sync(); return m_LocalRotation; } set { m_LocalRotation = value; hasChanged = true; } }
-        public Vector3 localScale { get { Sync(); return m_LocalScale; } set { m_LocalScale = value; hasChanged = true; } }
-        public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
+        public Vector3 localPosition { get => GetLocalPosition(); set => SetLocalPosition(value); }
+        public Quaternion localRotation { get { Sync(); return m_LocalRotation; } set => m_LocalRotation = value; }
+        public Vector3 localScale { get { Sync(); return m_LocalScale; } set => m_LocalScale = value; }
 
         public Vector3 position
         {
@@ -36,24 +34,18 @@ namespace UnityEngine
             get => m_Parent == null ? localRotation : m_Parent.rotation * localRotation;
             set => localRotation = m_Parent == null ? value : Quaternion.Inverse(m_Parent.rotation) * value;
         }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => m_Parent == null ? localScale : Vector3.Scale(m_Parent.lossyScale, localScale);
-        public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
-        public Vector3 forward => rotation * Vector3.forward;
 
         public Vector3 TransformPoint(Vector3 p)
         {
             var v = localPosition + localRotation * Vector3.Scale(localScale, p);
             return m_Parent == null ? v : m_Parent.TransformPoint(v);
         }
-        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             var v = m_Parent == null ? p : m_Parent.InverseTransformPoint(p);
             return Unscale(Quaternion.Inverse(localRotation) * (v - localPosition));
         }
-        public Vector3 InverseTransformPoint(float x, float y, float z) => InverseTransformPoint(new Vector3(x, y, z));
         public Vector3 TransformVector(Vector3 v)
         {
             var r = localRotation * Vector3.Scale(localScale, v);
@@ -64,25 +56,11 @@ namespace UnityEngine
             var p = m_Parent == null ? v : m_Parent.InverseTransformVector(v);
             return Unscale(Quaternion.Inverse(localRotation) * p);
         }
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
         private Vector3 Unscale(Vector3 v)
         {
             var s = localScale;
             return new Vector3(s.x != 0f ? v.x / s.x : 0f, s.y != 0f ? v.y / s.y : 0f, s.z != 0f ? v.z / s.z : 0f);
         }
-        public void Translate(Vector3 d) => position += d;
-        public void Rotate(Vector3 euler) => localRotation = localRotation * Quaternion.Euler(euler);
-        public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
-        public void LookAt(Vector3 target)
-        {
-            var f = (target - position).normalized;
-            if (f.sqrMagnitude == 0f) return;
-            float yaw = Mathf.Atan2(f.x, f.z) * Mathf.Rad2Deg;
-            float pitch = -(float)Math.Asin(Mathf.Clamp(f.y, -1f, 1f)) * Mathf.Rad2Deg;
-            rotation = Quaternion.Euler(pitch, yaw, 0f);
-        }
-        public void LookAt(Transform target) => LookAt(target.position);
 
         public Transform parent { get => m_Parent; set => SetParent(value, true); }
         public Transform root { get { var t = this; while (t.m_Parent != null) t = t.m_Parent; return t; } }
@@ -106,9 +84,7 @@ namespace UnityEngine
             }
             return t;
         }
-        public Transform FindChild(string n) => Find(n);
         public IEnumerator GetEnumerator() => new List<Transform>(m_Children).GetEnumerator();
-        public void DetachChildren() { foreach (var c in new List<Transform>(m_Children)) c.SetParent(null, true); }
 
         public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
@@ -128,7 +104,6 @@ namespace UnityEngine
                 rotation = wr;
                 position = wp;
             }
-            hasChanged = true;
             bool now = m_GameObject.activeInHierarchy;
             if (was && !now) Engine.Deactivate(m_GameObject);
             else if (!was && now) Engine.Activate(m_GameObject);
