@@ -22,7 +22,8 @@ namespace ExampleHost
         {
             log = Logger;
             harmony.Patch(AccessTools.Method(typeof(Hud), "Awake"), postfix: new HarmonyMethod(typeof(ExampleMod), nameof(BuildPiece)));
-            bool listening = DraggableUIShim.AddPlacementListener(key => log.LogInfo("placement applied: " + key + "; " + Placement()));
+            bool listening = DraggableUIShim.AddPlacementListener(key => log.LogInfo("placement applied: " + key
+                + (key == Guid + ":" + PieceKey ? "; " + Placement() : "")));
             log.LogInfo("listening for placements: " + listening);
         }
 
