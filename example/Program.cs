@@ -50,20 +50,14 @@ namespace ExampleHost
             string[] w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             switch (w[0])
             {
-                case "key":
-                    Input.SetKey(Key(w[1]), true);
-                    if (Key(w[1]) == KeyCode.Return || Key(w[1]) == KeyCode.KeypadEnter) Input.AddText("\n");
-                    if (Key(w[1]) == KeyCode.Backspace) Input.AddText("\b");
-                    EngineLoop.RunFrame();
-                    Input.SetKey(Key(w[1]), false);
-                    break;
+                case "key": Press(Key(w[1])); break;
                 case "hold": Input.SetKey(Key(w[1]), true); break;
                 case "release": Input.SetKey(Key(w[1]), false); break;
                 case "mouse": Input.SetMousePosition(Point(w, 1)); break;
                 case "click":
                     Input.SetMousePosition(Point(w, 1));
                     EngineLoop.RunFrame();
-                    Press(Button(w, 3), 1);
+                    Press(Button(w, 3));
                     break;
                 case "drag":
                     Vector2 from = Point(w, 1), to = Point(w, 3);
@@ -94,11 +88,12 @@ namespace ExampleHost
             EngineLoop.RunFrames(FramesPerLine);
         }
 
-        private static void Press(KeyCode button, int frames)
+        /// <summary>Down for one frame, then up.</summary>
+        private static void Press(KeyCode key)
         {
-            Input.SetKey(button, true);
-            EngineLoop.RunFrames(frames);
-            Input.SetKey(button, false);
+            Input.SetKey(key, true);
+            EngineLoop.RunFrame();
+            Input.SetKey(key, false);
         }
 
         private static KeyCode Key(string name) => (KeyCode)Enum.Parse(typeof(KeyCode), name, true);
