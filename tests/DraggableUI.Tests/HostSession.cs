@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using BepInEx.Bootstrap;
 using ExampleHost;
 using UnityEngine;
@@ -43,9 +44,12 @@ namespace DraggableUI.Tests
         public void Dispose()
         {
             EngineLoop.Reset();
-            // What a new game process starts without: the loaded plugins and the mod's console command.
+            // What a new game process starts without: the loaded plugins, the mod's console command
+            // and OtherMods' once-per-process decision.
             Chainloader.PluginInfos.Clear();
             Terminal.commands.Remove("draggableui");
+            foreach (FieldInfo field in typeof(OtherMods).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
+                if (!field.IsLiteral) field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
             System.Console.SetOut(previous);
         }
     }

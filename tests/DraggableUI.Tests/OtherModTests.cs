@@ -1,6 +1,4 @@
-using System;
 using System.IO;
-using System.Reflection;
 using BepInEx.Bootstrap;
 using BepInEx.Configuration;
 using Xunit;
@@ -8,19 +6,8 @@ using Xunit;
 namespace DraggableUI.Tests
 {
     /// <summary>Job 17: BetterArchery's quiver switched off for the session or kept, its grave check guarded, its quiver bar a piece.</summary>
-    public class OtherModTests : IDisposable
+    public class OtherModTests
     {
-        public OtherModTests() => NewProcess();
-
-        public void Dispose() => NewProcess();
-
-        /// <summary>What a new game process starts without: OtherMods' once-per-process decision (HostSession keeps it).</summary>
-        private static void NewProcess()
-        {
-            foreach (FieldInfo field in typeof(OtherMods).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
-                if (!field.IsLiteral) field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
-        }
-
         [Fact]
         public void QuiverSwitchedOffOrKeptAsUseBetterArcheryQuiverSays()
         {
@@ -39,7 +26,6 @@ namespace DraggableUI.Tests
                 host.Run("equip HelmetBronze", "die", "grave");
                 Assert.Contains("(0, 4) Bronze helmet", host.Run("items"));
             }
-            NewProcess();
             using (var host = new HostSession(betterArchery: true, configText: "[ExtraSlots]\nUseBetterArcheryQuiver = true\n"))
             {
                 Assert.Contains("is loaded with its quiver on, and it keeps it", host.Output);
