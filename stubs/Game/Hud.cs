@@ -1,4 +1,4 @@
-// Stand-in for the game's HUD (Hud): health panel, stamina/eitr/adrenaline/stagger bars written every frame (position
+// Stand-in for the game's HUD (Hud): health panel, stamina/eitr/adrenaline/stagger bars written every frame (adrenaline only while up; position
 // from the HUD's own layout, fading through their Animator's "Visible" when full or idle), the ship HUD and the ship
 // controls held at the helm's screen point, the build HUD and piece menu, and the user's HUD-hidden toggle (Ctrl+F3).
 using System.Globalization;
@@ -152,7 +152,8 @@ public partial class Hud : MonoBehaviour
     {
         float adrenaline = player.GetAdrenaline();
         SetBar(m_adrenalineBarFast, adrenaline, player.GetMaxAdrenaline());
-        m_adrenalineBarRoot.anchoredPosition = m_adrenalineBasePos;
+        // The HUD lays the bar out only while the player has adrenaline.
+        if (adrenaline > 0f) m_adrenalineBarRoot.anchoredPosition = m_adrenalineBasePos;
         m_adrenalineAnimator.SetBool("Visible", adrenaline > 0f);
     }
 

@@ -99,9 +99,16 @@ namespace DraggableUI.Tests
         }
 
         [Fact]
-        public void MovedStaminaBarKeepsItsPlacePlusTheGamesShiftAndShowsInEditMode()
+        public void MovedBarsKeepTheirPlacePlusTheGamesShiftAndShowInEditMode()
         {
             using var host = new HostSession();
+            // The adrenaline bar stays where it was put with no adrenaline, while it is up and after it wears off.
+            host.Run("key F4", "drag 960 151 1360 151");
+            Assert.Contains("hudroot/AdrenalineBar [1169, 145 ", host.Run("show hudroot/AdrenalineBar"));
+            host.Run("key F4", "adrenaline 30", "frames 5");
+            Assert.Contains("hudroot/AdrenalineBar [1169, 145 ", host.Run("show hudroot/AdrenalineBar"));
+            Assert.Contains("hudroot/AdrenalineBar [1169, 145 ", host.Run("frames 900", "show hudroot/AdrenalineBar"));
+
             host.Run("key F4", "drag 960 129 960 400", "key F4");
             Vector2 moved = At(host, "StaminaBar");
             Assert.True(moved.y > 300f);
