@@ -1,5 +1,6 @@
 // A short example mod: builds one HUD piece of its own when the HUD is built and hands it to
-// DraggableUI through the copy-in shim (src/YourMod/DraggableUIShim.cs), with no reference to it.
+// DraggableUI through the copy-in shim (src/YourMod/DraggableUIShim.cs), with no reference to it,
+// and asks for an extra slot's kind once the local player's inventory is sized.
 using BepInEx;
 using BepInEx.Logging;
 using HarmonyLib;
@@ -22,6 +23,7 @@ namespace ExampleHost
         {
             log = Logger;
             harmony.Patch(AccessTools.Method(typeof(Hud), "Awake"), postfix: new HarmonyMethod(typeof(ExampleMod), nameof(BuildPiece)));
+            harmony.Patch(AccessTools.Method(typeof(Player), "SetInventorySize"), postfix: new HarmonyMethod(typeof(ExampleMod), nameof(AskSlot)));
             bool listening = DraggableUIShim.AddPlacementListener(key => log.LogInfo("placement applied: " + key
                 + (key == Guid + ":" + PieceKey ? "; " + Placement() : "")));
             log.LogInfo("listening for placements: " + listening);
@@ -45,8 +47,14 @@ namespace ExampleHost
             label.rectTransform.sizeDelta = root.sizeDelta;
             label.text = "N";
             bool registered = DraggableUIShim.RegisterHudPiece(Guid, PieceKey, "Example compass", root);
-            log.LogInfo("registered: " + registered + "; " + Placement()
-                + "; extra slots active: " + DraggableUIShim.ExtraSlotsActive
+            log.LogInfo("registered: " + registered + "; " + Placement());
+        }
+
+        // The slot kinds mean something once the game has sized the local player's inventory.
+        private static void AskSlot(Player __instance)
+        {
+            if (__instance != Player.m_localPlayer) return;
+            log.LogInfo("extra slots active: " + DraggableUIShim.ExtraSlotsActive
                 + "; extra slot at (0, 4): " + (DraggableUIShim.ExtraSlotKindAt(0, 4) ?? "none"));
         }
     }

@@ -16,6 +16,7 @@ namespace DraggableUI.Tests
             using var host = new HostSession();
             Assert.Contains("HUD piece \"Example compass\" registered as example.mod:Compass", host.Output);
             Assert.Contains("registered: True; placement (0.00, -240.00) x1", host.Output);
+            Assert.Contains("extra slots active: True; extra slot at (0, 4): Equipment", host.Output);
             Assert.Contains("example.mod:Compass: at (0, -240) x1", host.Run("draggableui where"));
             string drag = host.Run("key F4", "drag 960 820 960 520", "key F4");
             Assert.Contains("placement applied: example.mod:Compass; placement (0.00, -529.00) x1", drag);
@@ -29,7 +30,8 @@ namespace DraggableUI.Tests
         {
             using var host = new HostSession(configText: "[General]\nEnabled = false\n");
             Assert.Contains("listening for placements: False", host.Output);
-            Assert.Contains("registered: False; no placement; extra slots active: False; extra slot at (0, 4): none", host.Output);
+            Assert.Contains("registered: False; no placement", host.Output);
+            Assert.Contains("extra slots active: False; extra slot at (0, 4): none", host.Output);
             Type shim = typeof(ExampleMod).Assembly.GetType("YourMod.DraggableUIShim");
             foreach (MethodInfo call in shim.GetMethods(BindingFlags.Public | BindingFlags.Static))
             {

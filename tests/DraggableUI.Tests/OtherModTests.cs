@@ -30,6 +30,7 @@ namespace DraggableUI.Tests
             {
                 Assert.Contains("is loaded with its quiver on, and it keeps it", host.Output);
                 Assert.Contains("Extra slots: off this session", host.Output);
+                Assert.Contains("extra slots active: False; extra slot at (0, 4): none", host.Output);
                 Assert.Contains("quiver bar moved out of HotKeyBar to the HUD root", host.Output);
                 Assert.Contains("GUI/hud/hudroot/QuiverHotkeyBar [636, 996 140x64]", host.Run("show QuiverHotkeyBar"));
                 Assert.Contains("BetterArcheryQuiverHud: at (636, -20) x1", host.Run("draggableui where"));
