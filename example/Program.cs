@@ -1,11 +1,13 @@
 // The example host: does what the mod loader and the game do, so the mod runs here from its real
 // start (Plugin.Awake), and reads lines from standard input that act as the keyboard, the mouse,
-// the world and the game's console.
+// the world, the game's console and a config manager.
 using System;
 using System.Globalization;
 using System.IO;
+using System.Text.RegularExpressions;
 using BepInEx;
 using BepInEx.Bootstrap;
+using BepInEx.Configuration;
 using UnityEngine;
 
 namespace ExampleHost
@@ -42,7 +44,7 @@ namespace ExampleHost
             EngineLoop.RunFrames(FramesPerLine);
         }
 
-        /// <summary>One line typed into the host: a device line, a world line or a console line.</summary>
+        /// <summary>One line typed into the host: a device line, a setting line, a world line or a console line.</summary>
         public static void Run(string line)
         {
             line = line.Trim();
@@ -81,11 +83,43 @@ namespace ExampleHost
                 case "screen": Screen.SetResolution((int)Number(w[1]), (int)Number(w[2]), true); break;
                 case "frames": EngineLoop.RunFrames((int)Number(w[1])); return;
                 case "show": GameWorld.Describe(w.Length > 1 ? line.Substring(4).Trim() : ""); return;
+                case "setting": Setting(line.Substring(7).Trim()); break;
                 default:
                     if (!GameWorld.RunWorldLine(line)) global::Console.instance.TryRunCommand(line);
                     break;
             }
             EngineLoop.RunFrames(FramesPerLine);
+        }
+
+        /// <summary>
+        /// A config manager's part: "[GUID] [SECTION] KEY = VALUE" sets that entry of the plugin (DraggableUI when the
+        /// GUID is left out) through its ConfigEntry, so the loader fires SettingChanged and saves the file.
+        /// </summary>
+        private static void Setting(string text)
+        {
+            Match m = Regex.Match(text, @"^(?:(\S+)\s+)?\[(.+?)\]\s*(.+?)\s*=\s*(.*)$");
+            string guid = m.Groups[1].Success ? m.Groups[1].Value : DraggableUI.Plugin.PluginGUID;
+            var definition = new ConfigDefinition(m.Groups[2].Value, m.Groups[3].Value);
+            ConfigEntryBase entry = null;
+            if (!m.Success) System.Console.WriteLine("setting: write setting [GUID] [SECTION] KEY = VALUE");
+            else if (!Chainloader.PluginInfos.TryGetValue(guid, out PluginInfo plugin)) System.Console.WriteLine("setting: no plugin " + guid);
+            else if (!plugin.Instance.Config.TryGetValue(definition, out entry)) System.Console.WriteLine("setting: " + guid + " has no [" + definition.Section + "] " + definition.Key);
+            else
+            {
+                string value = m.Groups[4].Value;
+                try
+                {
+                    object parsed = TomlTypeConverter.ConvertToValue(value, entry.SettingType);
+                    // A shortcut that does not parse reads as no key.
+                    if (parsed is KeyboardShortcut shortcut && shortcut.Equals(KeyboardShortcut.Empty) && value != "None") throw new FormatException();
+                    entry.BoxedValue = parsed;
+                    System.Console.WriteLine("setting: " + guid + " [" + definition.Section + "] " + definition.Key + " = " + TomlTypeConverter.ConvertToString(entry.BoxedValue, entry.SettingType));
+                }
+                catch (Exception e) when (e is FormatException || e is ArgumentException || e is OverflowException || e is InvalidCastException)
+                {
+                    System.Console.WriteLine("setting: \"" + value + "\" is not a valid " + entry.SettingType.Name);
+                }
+            }
         }
 
         /// <summary>Down for one frame, then up.</summary>

@@ -60,6 +60,11 @@ namespace BepInEx.Configuration
             return entry != null;
         }
 
+        public bool TryGetValue(ConfigDefinition key, out ConfigEntryBase entry)
+        {
+            return entries.TryGetValue(key, out entry);
+        }
+
         internal void OnSettingChanged(ConfigEntryBase entry)
         {
             if (SaveOnConfigSet && !binding) Save();

@@ -4,7 +4,7 @@ using System.Globalization;
 
 namespace BepInEx.Configuration
 {
-    internal static class TomlTypeConverter
+    public static class TomlTypeConverter
     {
         public static string ConvertToString(object value, Type type)
         {

@@ -109,8 +109,8 @@ namespace DraggableUI.Tests
         [Fact]
         public void ASpacingOffTheRungStepsToTheNearestRung()
         {
-            using var host = new HostSession(configText: "[Grid]\nGridSpacing = 30\n");
-            host.Run("key F4", "hold LeftShift", "hold LeftControl");
+            using var host = new HostSession();
+            host.Run("setting [Grid] GridSpacing = 30", "key F4", "hold LeftShift", "hold LeftControl");
             Assert.Contains("grid 25", host.Run("wheel -1"));
             Assert.Contains("grid 20", host.Run("wheel -1"));
         }

@@ -47,12 +47,17 @@ namespace DraggableUI.Tests
             host.Run("key Tab");
 
             Assert.Matches(@"DraggableUI_ArrowBar/Slot1/amount \[.*\] ""40/100""", host.Run("show ArrowBar"));
-            host.Run("hold LeftAlt", "key Alpha1", "release LeftAlt", "hold LeftControl", "key Alpha1", "release LeftControl",
-                "hold LeftShift", "key Alpha1", "release LeftShift");
+            host.Run("hold LeftAlt", "key Alpha1", "release LeftAlt", "hold LeftControl", "key Alpha1", "release LeftControl");
+            Assert.EndsWith("[worn]", At(host, 0, 0));
+            // Rebound while playing, as a config manager does: the captions follow at once and only the new key eats.
+            Assert.Contains("Slot1/binding [534, 969 62x16] \"F7\"", host.Run("setting [ExtraSlots] FoodSlot1 = F7", "show FoodBar/Slot1/binding"));
+            Assert.Contains("\"F7\"", host.Run("key Tab", "show FoodPanel/Element (0, 6)/binding", "key Tab"));
+            host.Run("hold LeftShift", "key Alpha1", "release LeftShift");
+            Assert.Equal("(0, 6) Cooked meat x5", At(host, 0, 6));
+            host.Run("key F7");
             Assert.Equal("(0, 5) Flint arrow x40 [worn]", At(host, 0, 5));
             Assert.Equal("(3, 5) Minor healing mead x2", At(host, 3, 5));
             Assert.Equal("(0, 6) Cooked meat x4", At(host, 0, 6));
-            Assert.EndsWith("[worn]", At(host, 0, 0));
 
             host.Run("key F4", "drag 175 956 175 756", "key F4");
             Assert.Matches(@"ArrowBar: at \(70, -2\d\d\)", host.Run("draggableui where"));

@@ -39,13 +39,12 @@ namespace DraggableUI.Tests
         [Fact]
         public void ClockHoursFollowTwentyFourHourAndCaptions()
         {
-            using (var host = new HostSession())
-            {
-                Assert.Contains("\\n12:00 AM\"", host.Run("time 0", "show GameClock"));
-                Assert.Contains("\\n12:00 PM\"", host.Run("time 0.5", "show GameClock"));
-                Assert.Contains("\\n01:00 PM\"", host.Run("time 0.5417", "show GameClock"));
-            }
-            using var h24 = new HostSession(configText: "[Clocks]\nTwentyFourHour = true\nCaptions = false\n");
+            using var h24 = new HostSession();
+            Assert.Contains("\\n12:00 AM\"", h24.Run("time 0", "show GameClock"));
+            Assert.Contains("\\n12:00 PM\"", h24.Run("time 0.5", "show GameClock"));
+            Assert.Contains("\\n01:00 PM\"", h24.Run("time 0.5417", "show GameClock"));
+            // Changed while the game runs: the clocks read their settings every frame.
+            h24.Run("setting [Clocks] TwentyFourHour = true", "setting [Clocks] Captions = false");
             Assert.Contains("DraggableUI_GameClock [931, 1046 58x22] \"00:00\" size 20", h24.Run("time 0", "show GameClock"));
             Assert.Contains("\"18:00\"", h24.Run("time 0.75", "show GameClock"));
             Assert.Matches("\"\\d\\d:\\d\\d\" size 20$", Line(h24.Run("show RealClock"), "RealClock"));

@@ -15,11 +15,13 @@ namespace DraggableUI.Tests
             {
                 Assert.Contains("its quiver is switched off for this session (its config file is not changed)", host.Output);
                 Assert.Contains("extra slots active: True", host.Output);
-                // Nothing in the host saves the other mod's config, so the save is called here.
+                // Another of its settings changed while playing saves its file, which keeps its quiver on.
+                host.Run("setting ishid4.mods.betterarchery [Quiver] Enable Quiver Hud = false");
+                string file = File.ReadAllText(Path.Combine(host.ConfigDir, "ishid4.mods.betterarchery.cfg"));
+                Assert.Contains("Enable Quiver = true", file);
+                Assert.Contains("Enable Quiver Hud = false", file);
                 ConfigFile config = Chainloader.PluginInfos[BetterArchery.BetterArcheryPlugin.Guid].Instance.Config;
-                config.Save();
                 Assert.True(config.TryGetEntry("Quiver", "Enable Quiver", out ConfigEntry<bool> quiver) && !quiver.Value);
-                Assert.Contains("Enable Quiver = true", File.ReadAllText(Path.Combine(host.ConfigDir, "ishid4.mods.betterarchery.cfg")));
                 Assert.DoesNotContain("QuiverHotkeyBar", host.Run("show QuiverHotkeyBar"));
                 // Guarded: BetterArchery's grave check would move the helmet out of its slot into the grid.
                 Assert.Contains("its grave check is skipped while this mod's slots are on", host.Output);

@@ -21,6 +21,11 @@ namespace DraggableUI.Tests
             Assert.Contains("DraggableUI 1.1.1 loaded. Edit mode key: F4", host.Output);
             Assert.True(Harmony.HasAnyPatches(Plugin.PluginGUID));
             Assert.Contains("layouts: \"Default\" (0)", host.Run("draggableui list"));
+            // The host's setting line refuses what the config has not, and changes nothing.
+            Assert.Contains("setting: privozo.draggableui has no [Clocks] FontSise", host.Run("setting [Clocks] FontSise = 30"));
+            Assert.Contains("setting: \"F77\" is not a valid KeyboardShortcut", host.Run("setting [General] EditModeShortcut = F77"));
+            Assert.Contains("setting: no plugin some.mod", host.Run("setting some.mod [General] Enabled = false"));
+            Assert.Equal(cfg, File.ReadAllText(host.ConfigFile));
         }
 
         [Fact]
