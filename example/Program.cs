@@ -29,6 +29,8 @@ namespace ExampleHost
             Start(config ?? Path.Combine(Path.GetTempPath(), "draggableui-" + Guid.NewGuid().ToString("N")), betterArchery);
             string line;
             while ((line = System.Console.ReadLine()) != null && line.Trim() != "quit") Run(line);
+            // At `quit` or the end of input the game quits.
+            Run("quit");
             return 0;
         }
 
@@ -82,6 +84,7 @@ namespace ExampleHost
                 case "type": Input.AddText(line.Substring(4).TrimStart()); break;
                 case "screen": Screen.SetResolution((int)Number(w[1]), (int)Number(w[2]), true); break;
                 case "frames": EngineLoop.RunFrames((int)Number(w[1])); return;
+                case "quit": Application.Quit(); return;
                 case "show": GameWorld.Describe(w.Length > 1 ? line.Substring(4).Trim() : ""); return;
                 case "setting": Setting(line.Substring(7).Trim()); break;
                 default:

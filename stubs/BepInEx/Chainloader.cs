@@ -9,7 +9,7 @@ namespace BepInEx.Bootstrap
     {
         public static Dictionary<string, PluginInfo> PluginInfos { get; } = new Dictionary<string, PluginInfo>();
 
-        /// One GameObject per plugin, named after it; the info is listed before the component is
+        /// One GameObject per plugin, named after it and kept across scenes; the info is listed before the component is
         /// added, so the plugin's Awake already finds itself (and the plugins loaded before it).
         public static PluginInfo LoadPlugin(Type pluginType)
         {
@@ -17,6 +17,7 @@ namespace BepInEx.Bootstrap
             var info = new PluginInfo { Metadata = metadata, Location = pluginType.Assembly.Location };
             PluginInfos[metadata.GUID] = info;
             var host = new GameObject(metadata.Name);
+            UnityEngine.Object.DontDestroyOnLoad(host);
             info.Instance = (BaseUnityPlugin)host.AddComponent(pluginType);
             return info;
         }

@@ -1,5 +1,5 @@
-// Stand-in for the game's start screen (FejdStartup). Its scene is gone once the world is loaded, so in this world,
-// which starts in the game, nothing builds one and `instance` stays null.
+// Stand-in for the game's start screen (FejdStartup). This world starts in the game; the start screen is built only
+// when the player leaves the world (GameWorld's `logout`), and its scene is gone again on entering it.
 using UnityEngine;
 
 public class FejdStartup : MonoBehaviour

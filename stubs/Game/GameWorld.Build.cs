@@ -17,7 +17,7 @@ public static partial class GameWorld
 
     /// <summary>
     /// Loads the world: one frame of the start scene first (the plugins' Start runs there, as in the game), then the
-    /// game's objects, the in-game GUI and the local player.
+    /// game's objects, the in-game GUI and the local player (the character saved on leaving, when there is one).
     /// </summary>
     public static void Build()
     {
@@ -40,7 +40,7 @@ public static partial class GameWorld
         BuildStore();
         BuildTextInput();
         BuildMenu();
-        BuildConsole();
+        if (Console.instance == null) BuildConsole();
         BuildConnectPanel();
         BuildPlayer();
     }
@@ -440,7 +440,9 @@ public static partial class GameWorld
 
     private static void BuildConsole()
     {
+        // The console lasts from the first scene on, the start screen included.
         Canvas canvas = NewCanvas("Console", 100, true);
+        Object.DontDestroyOnLoad(canvas);
         Console console = Inactive<Console>("Terminal", canvas.transform);
         RectTransform window = NewStretch("Window", console.transform);
         window.anchorMin = new Vector2(0f, 0.5f);

@@ -1,5 +1,5 @@
 // Stand-in for the game's world, items part: spawning the local player (as the game does on entering a world and on
-// respawn) and the host's item world lines (give, chest, die, respawn, grave, equip, unequip, use, drop, pickup,
+// respawn), leaving the world and entering it again with the saved character, and the host's item world lines (give, chest, die, respawn, grave, equip, unequip, use, drop, pickup,
 // items, teleport, cutscene).
 using System.Collections.Generic;
 using System.Globalization;
@@ -16,7 +16,13 @@ public static partial class GameWorld
         ("MeadHealthMinor", 3, 1, 100f), ("CookedMeat", 5, 1, 100f), ("Wood", 20, 1, 100f),
     };
 
-    /// <summary>The world's item database, then the local player entering the world with their items, the sword in hand.</summary>
+    /// <summary>The character saved when the player left the world; null until then.</summary>
+    private static string s_character;
+
+    /// <summary>
+    /// The world's item database, then the local player entering the world: the saved character, or a new one with
+    /// their items, the sword in hand.
+    /// </summary>
     public static Player BuildPlayer()
     {
         if (ObjectDB.instance == null)
@@ -24,9 +30,29 @@ public static partial class GameWorld
             new GameObject("ObjectDB").AddComponent<ObjectDB>();
         }
         Player player = SpawnPlayer(null);
-        ItemDrop.ItemData sword = player.GetInventory().GetItem("Bronze sword");
-        player.EquipItem(sword, false);
+        if (s_character == null)
+        {
+            player.EquipItem(player.GetInventory().GetItem("Bronze sword"), false);
+        }
         return player;
+    }
+
+    /// <summary>Leaving the world: the game saves the character, the world's scene goes and the start screen is built.</summary>
+    private static bool Logout()
+    {
+        if (Player.m_localPlayer == null) return Say("There is no local player.");
+        s_character = Player.m_localPlayer.Save();
+        EngineLoop.LeaveScene();
+        new GameObject("StartScreen").AddComponent<FejdStartup>();
+        return Say("Left the world; on the start screen.");
+    }
+
+    /// <summary>Entering the world from the start screen: its scene goes and the world is built with the saved character.</summary>
+    private static bool Login()
+    {
+        EngineLoop.LeaveScene();
+        Build();
+        return Say("Entered the world as " + Player.m_localPlayer.GetPlayerName() + ".");
     }
 
     /// <summary>The dead local player comes back at the spawn point, empty-handed, as the same character.</summary>
@@ -50,6 +76,10 @@ public static partial class GameWorld
         {
             player.m_playerID = previous.m_playerID;
             player.m_playerName = previous.m_playerName;
+        }
+        else if (s_character != null)
+        {
+            player.Load(s_character);
         }
         else
         {

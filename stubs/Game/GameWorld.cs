@@ -1,5 +1,5 @@
 // Stand-in for the game's world and its loading: builds the game's scene as its prefabs have it (GameWorld.Build.cs),
-// runs the host's world lines (time of day, creatures, the helm, opening the game's windows...), and prints what
+// runs the host's world lines (time of day, creatures, the helm, opening the game's windows, leaving...), and prints what
 // would be drawn (`show`, the renderer's stand-in). The inventory side is in GameWorld.Items.cs.
 using System.Collections.Generic;
 using System.Globalization;
@@ -20,6 +20,8 @@ public static partial class GameWorld
     /// <summary>Runs one world line; false when the line is not a world line.</summary>
     public static bool RunWorldLine(string line)
     {
+        // The start screen has no world; entering it is the one world line there.
+        if (FejdStartup.instance != null) return line.Trim() == "login" && Login();
         if (RunItemLine(line)) return true;
         string[] words = line.Trim().Split(new[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries);
         if (words.Length == 0) return false;
@@ -59,6 +61,8 @@ public static partial class GameWorld
             case "map":
                 Minimap.instance.SetMapMode(Minimap.IsOpen() ? Minimap.MapMode.Small : Minimap.MapMode.Large);
                 return Say("Map " + (Minimap.IsOpen() ? "open" : "closed"));
+            case "logout":
+                return Logout();
             case "stamina":
             case "adrenaline":
             case "stagger":

@@ -1,7 +1,9 @@
 // Stand-in for the game's Inventory: a width x height grid of ItemDrop.ItemData, each item at its m_gridPos.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Runtime.CompilerServices;
+using System.Text;
 using UnityEngine;
 
 public class Inventory
@@ -326,6 +328,35 @@ public class Inventory
     }
 
     public bool RemoveOneItem(ItemDrop.ItemData item) => RemoveItem(item, 1);
+
+    /// <summary>The items as the game saves them: a line each with kind, stack, quality, durability, cell and worn.</summary>
+    public string Save()
+    {
+        StringBuilder text = new StringBuilder();
+        foreach (ItemDrop.ItemData item in m_inventory)
+        {
+            text.Append(string.Join("\t", item.m_shared.m_name, item.m_stack, item.m_quality, item.m_durability.ToString("R", CultureInfo.InvariantCulture),
+                item.m_gridPos.x, item.m_gridPos.y, item.m_equipped)).Append('\n');
+        }
+        return text.ToString();
+    }
+
+    /// <summary>Puts saved items back in their cells, those outside the grid too (DropInvalidItems sees to them).</summary>
+    public void Load(string saved)
+    {
+        m_inventory.Clear();
+        foreach (string line in saved.Split('\n', StringSplitOptions.RemoveEmptyEntries))
+        {
+            string[] f = line.Split('\t');
+            m_inventory.Add(new ItemDrop.ItemData
+            {
+                m_shared = ObjectDB.instance.GetItem(f[0]), m_stack = int.Parse(f[1]), m_quality = int.Parse(f[2]),
+                m_durability = float.Parse(f[3], CultureInfo.InvariantCulture), m_gridPos = new Vector2i(int.Parse(f[4]), int.Parse(f[5])),
+                m_equipped = bool.Parse(f[6]),
+            });
+        }
+        Changed();
+    }
 
     /// <summary>
     /// Recomputes the total weight (unless keepWeight) and fires m_onChanged (unless quiet), so the owner and the

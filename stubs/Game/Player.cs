@@ -58,6 +58,27 @@ public partial class Player : Humanoid
         m_inventory.SetHeight(rows);
     }
 
+    /// <summary>The character as the game saves it on leaving the world: who it is, then its inventory.</summary>
+    public string Save() => m_playerID + "\t" + m_playerName + "\n" + m_inventory.Save();
+
+    /// <summary>Loads a saved character: its items in their cells, and what was worn worn again.</summary>
+    public void Load(string saved)
+    {
+        int end = saved.IndexOf('\n');
+        string[] who = saved.Substring(0, end).Split('\t');
+        m_playerID = long.Parse(who[0]);
+        m_playerName = who[1];
+        m_inventory.Load(saved.Substring(end + 1));
+        foreach (ItemDrop.ItemData item in new List<ItemDrop.ItemData>(m_inventory.GetAllItems()))
+        {
+            if (item.m_equipped)
+            {
+                item.m_equipped = false;
+                EquipItem(item, false);
+            }
+        }
+    }
+
     public long GetPlayerID() => m_playerID;
 
     public string GetPlayerName() => m_playerName;
@@ -154,7 +175,8 @@ public partial class Player : Humanoid
     /// <summary>Picks an item up into the inventory, when it has room.</summary>
     public bool Pickup(ItemDrop.ItemData item)
     {
-        if (!m_inventory.CanAddItem(item, -1))
+        // An item that does not stack needs a free cell; one that stacks may also go onto the stacks carried.
+        if (item.m_shared.m_maxStackSize > 1 ? !m_inventory.CanAddItem(item, -1) : !m_inventory.HaveEmptySlot())
         {
             Message(MessageHud.MessageType.Center, "Your inventory is full");
             return false;

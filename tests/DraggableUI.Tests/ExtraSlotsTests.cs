@@ -66,6 +66,11 @@ namespace DraggableUI.Tests
             Assert.Contains("Took the grave: 10 items.", host.Run("grave"));
             Assert.Equal("(0, 4) Bronze helmet q2 durability 100% [worn]", At(host, 0, 4));
             Assert.Equal("(0, 5) Flint arrow x40", At(host, 0, 5));
+
+            // The character saved on leaving keeps its hidden rows when the world is entered again.
+            host.Run("logout", "login");
+            Assert.Equal("(0, 4) Bronze helmet q2 durability 100% [worn]", At(host, 0, 4));
+            Assert.Equal("(0, 5) Flint arrow x40", At(host, 0, 5));
         }
 
         [Fact]
@@ -130,6 +135,7 @@ namespace DraggableUI.Tests
             Assert.Contains("Gave 60 Wood (new stacks at (1, 3)).", host.Run("give Wood 60"));
             host.Run("give Torch 22");
             Assert.Contains("0 empty, 100% used", host.Run("items"));
+            // A torch does not stack: the game asks HaveEmptySlot whether a cell is left.
             Assert.Contains("[Message] Your inventory is full", host.Run("give Torch"));
             Assert.Contains("Gave 20 Wood.", host.Run("give Wood 20"));
             // Stack all into a chest leaves the arrows in their slot.

@@ -52,6 +52,15 @@ namespace DraggableUI.Tests
                 "KeyHints", "InventoryPanel", "CraftingPanel", "Trader", "ConnectPanel" })
                 Assert.Contains("DraggableUI: " + key + ":", where);
 
+            // Leaving the world drops every piece; entering it again registers them under their saved placements.
+            host.Run("key F4", "drag 100 100 400 300", "key F4", "logout");
+            Assert.DoesNotContain("Edit mode on", host.Run("key F4"));
+            Assert.Contains("0 piece(s) reported", host.Run("draggableui where"));
+            where = host.Run("login", "draggableui where");
+            foreach (string key in new[] { "HealthPanel: at (320.8, 223.9)", "Minimap", "InventoryPanel", "ConnectPanel", "example.mod:Compass" })
+                Assert.Contains("DraggableUI: " + key, where);
+            Assert.DoesNotMatch("Error|Exception", host.Output);
+
             string dir = host.ConfigDir;
             host.Dispose();
             File.WriteAllText(Path.Combine(dir, "privozo.draggableui.layouts.json"),
@@ -84,6 +93,10 @@ namespace DraggableUI.Tests
                 dir = host.ConfigDir;
                 host.Run("draggableui new Raid");
                 Assert.Contains("\"Raid\"", File.ReadAllText(host.LayoutsFile));
+                // Quitting leaves edit mode, saves what is pending and removes the patches.
+                host.Run("key F4", "mouse 1800 1000", "wheel 1", "quit");
+                Assert.Contains("\"scale\": 1.05", File.ReadAllText(host.LayoutsFile));
+                Assert.False(Harmony.HasAnyPatches(Plugin.PluginGUID));
             }
             using (var host = new HostSession(dir))
                 Assert.Contains("active layout \"Raid\"", host.Run("draggableui list"));

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's player loop and object registry: component creation, activation, the messages
 // (Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy), delayed Destroy, and EngineLoop for the host.
+// Quitting and leaving a scene destroy objects as the engine does; the scene that follows is the game's to build.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -38,10 +39,17 @@ namespace UnityEngine
             for (int i = 0; i < n; i++) RunFrame();
         }
 
+        /// <summary>What loading another scene does to this one: every root object not kept by DontDestroyOnLoad is destroyed.</summary>
+        public static void LeaveScene()
+        {
+            foreach (var t in new List<Transform>(Engine.Roots))
+                if (!t.m_GameObject.m_KeptOnLoad) Engine.DestroyNow(t.m_GameObject);
+        }
+
         // For tests: destroys every object now and resets Time, Input, Screen (1920x1080) and Cursor.
         public static void Reset()
         {
-            foreach (var t in new List<Transform>(Engine.Roots)) Engine.DestroyNow(t.m_GameObject);
+            Application.Quit();
             Engine.Clear();
             Time.Reset();
             Input.Reset();

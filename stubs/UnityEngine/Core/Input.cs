@@ -154,6 +154,12 @@ namespace UnityEngine
         public static bool isPlaying => true;
         public static string productName { get; set; } = "";
         public static string version { get; set; } = "";
+
+        /// <summary>The game quits: every object is destroyed (OnDisable, then OnDestroy).</summary>
+        public static void Quit()
+        {
+            foreach (var t in new List<Transform>(Engine.Roots)) Engine.DestroyNow(t.m_GameObject);
+        }
     }
 
     public static class Debug

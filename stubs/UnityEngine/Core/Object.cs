@@ -49,6 +49,13 @@ namespace UnityEngine
             Engine.DestroyNow(obj);
         }
 
+        /// <summary>Keeps the object's root when another scene is loaded.</summary>
+        public static void DontDestroyOnLoad(Object target)
+        {
+            GameObject go = target as GameObject ?? (target as Component)?.gameObject;
+            if (!IsNull(go)) go.transform.root.gameObject.m_KeptOnLoad = true;
+        }
+
         public static Object Instantiate(Object original) => Cloner.Clone(original, null, false);
         public static Object Instantiate(Object original, Transform parent) => Cloner.Clone(original, parent, false);
         public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, false);
