@@ -1,6 +1,6 @@
 // Stand-in for the game's world, items part: spawning the local player (as the game does on entering a world and on
-// respawn), leaving the world and entering it again with the saved character, and the host's item world lines (give, chest, die, respawn, grave, equip, unequip, use, drop, pickup,
-// items, teleport, cutscene).
+// respawn), leaving the world and entering it again with the saved character, and the host's item world lines
+// (give, chest, die, respawn, grave, equip, unequip, use, drop, pickup, items, teleport, cutscene).
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;

@@ -1,6 +1,7 @@
-// Stand-in for the game's HUD (Hud): health panel, stamina/eitr/adrenaline/stagger bars written every frame (adrenaline only while up; position
-// from the HUD's own layout, fading through their Animator's "Visible" when full or idle), the ship HUD and the ship
-// controls held at the helm's screen point, the build HUD and piece menu, and the user's HUD-hidden toggle (Ctrl+F3).
+// Stand-in for the game's HUD (Hud): health panel, stamina/eitr/adrenaline/stagger bars written every frame (adrenaline
+// only while up; position from the HUD's own layout, fading through their Animator's "Visible" when full or idle), the
+// ship HUD and the ship controls held at the helm's screen point, the build HUD and piece menu, and the user's
+// HUD-hidden toggle (Ctrl+F3).
 using System.Globalization;
 using System.Runtime.CompilerServices;
 using TMPro;

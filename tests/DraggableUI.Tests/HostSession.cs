@@ -44,10 +44,11 @@ namespace DraggableUI.Tests
         public void Dispose()
         {
             EngineLoop.Reset();
-            // What a new game process starts without: the loaded plugins, the mod's console command
-            // and OtherMods' once-per-process decision.
+            // What a new game process starts without: the loaded plugins, the mod's console command,
+            // the character saved on leaving the world and OtherMods' once-per-process decision.
             Chainloader.PluginInfos.Clear();
             Terminal.commands.Remove("draggableui");
+            typeof(GameWorld).GetField("s_character", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             foreach (FieldInfo field in typeof(OtherMods).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
                 if (!field.IsLiteral) field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
             System.Console.SetOut(previous);
