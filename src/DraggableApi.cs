@@ -235,15 +235,18 @@ public static class DraggableApi
         {
             return;
         }
-        try
+        // Each subscriber is called on its own, so one that throws neither stops the rest nor
+        // lets the error reach DraggableUI.
+        foreach (Action<string> subscriber in subscribers.GetInvocationList())
         {
-            // One throwing subscriber stops the rest of the invocation list for this call, but the
-            // error never reaches DraggableUI.
-            subscribers(fullKey);
-        }
-        catch (Exception e)
-        {
-            Plugin.Log.LogError($"A PlacementApplied subscriber threw for {fullKey}: {e}");
+            try
+            {
+                subscriber(fullKey);
+            }
+            catch (Exception e)
+            {
+                Plugin.Log.LogError($"A PlacementApplied subscriber threw for {fullKey}: {e}");
+            }
         }
     }
 

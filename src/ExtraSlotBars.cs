@@ -23,6 +23,7 @@ namespace DraggableUI
 
             public Sprite LastIcon;
             public int LastStack = -1;
+            public int LastMaxStack;
             public bool LastEquipped;
         }
 
@@ -222,9 +223,10 @@ namespace DraggableUI
             // Unstackable items use 0 and show no count. A stack of 5 with a maximum of 50 reads
             // "5/50".
             int stack = item.m_shared.m_maxStackSize > 1 ? item.m_stack : 0;
-            if (stack != slot.LastStack && slot.Amount != null)
+            if ((stack != slot.LastStack || item.m_shared.m_maxStackSize != slot.LastMaxStack) && slot.Amount != null)
             {
                 slot.LastStack = stack;
+                slot.LastMaxStack = item.m_shared.m_maxStackSize;
                 if (stack > 0)
                 {
                     slot.Amount.text = stack + "/" + item.m_shared.m_maxStackSize;

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using HarmonyLib;
 
 namespace DraggableUI
@@ -37,13 +38,21 @@ namespace DraggableUI
             // room, needs no free cell of the visible grid; every other one does.
             int needed = ExtraSlots.VisibleEmptyCount(inventory);
             int spillage = 0;
+            // Stack room already taken by earlier grave items, per item name and world level.
+            var roomTaken = new Dictionary<string, int>();
             foreach (ItemDrop.ItemData remote in grave.GetAllItems())
             {
                 Vector2i target = remote.m_gridPos;
                 // An item that can go back into its own empty hidden cell is not counted as
                 // spillage.
                 if (ExtraSlots.IsHiddenCell(target) && ExtraSlots.Fits(target, remote) && inventory.GetItemAt(target.x, target.y) == null) continue;
-                if (inventory.FindFreeStackSpace(remote.m_shared.m_name, remote.m_worldLevel) >= remote.m_stack) continue;
+                string stackKey = remote.m_shared.m_name + "|" + remote.m_worldLevel;
+                roomTaken.TryGetValue(stackKey, out int taken);
+                if (inventory.FindFreeStackSpace(remote.m_shared.m_name, remote.m_worldLevel) - taken >= remote.m_stack)
+                {
+                    roomTaken[stackKey] = taken + remote.m_stack;
+                    continue;
+                }
 
                 spillage++;
             }

@@ -64,8 +64,15 @@ namespace DraggableUI
             // remove the new copy.
             Hide(e.Key);
 
-            // Copy the window next to its original; the original is never reparented.
-            var clone = Object.Instantiate(e.Root.gameObject, e.Root.parent);
+            // Copy the window next to its original; the original is never reparented. The copy is
+            // made under an inactive object and made inactive itself before it moves next to its
+            // original, so none of its copied game behaviours wakes before Strip removes them.
+            var parking = new GameObject("DraggableUI_PreviewParking");
+            parking.SetActive(false);
+            var clone = Object.Instantiate(e.Root.gameObject, parking.transform);
+            clone.SetActive(false);
+            clone.transform.SetParent(e.Root.parent, false);
+            Object.Destroy(parking);
             clone.name = "DraggableUI_Preview_" + e.Key;
             // Placed right after its original so it draws just above it.
             clone.transform.SetSiblingIndex(e.Root.GetSiblingIndex() + 1);
@@ -115,6 +122,10 @@ namespace DraggableUI
                 clone.transform.SetParent(at, true);
                 clone.transform.SetAsLastSibling();
             }
+
+            // Only now that the copy is active: an inactive Animator ignores SetBool and starts
+            // again from its defaults when it is activated.
+            foreach (var animator in clone.GetComponentsInChildren<Animator>()) ForceVisible(animator);
 
             // A copy that ended up directly under the HUD root goes into the
             // previews holder instead.
@@ -240,7 +251,7 @@ namespace DraggableUI
         }
 
         // Removes everything from the copy that is not drawing or layout, so no
-        // game or mod behaviour runs on it. Animators are kept and forced visible.
+        // game or mod behaviour runs on it. Animators are kept; Show forces them visible.
         private static void Strip(GameObject root)
         {
             // Passing true includes inactive children, so a hidden part that is switched on later
@@ -258,10 +269,9 @@ namespace DraggableUI
                     || c is LayoutElement || c is ContentSizeFitter || c is AspectRatioFitter
                     || c is HorizontalOrVerticalLayoutGroup) continue;
 
-                // An Animator stays, with its "Visible" flag set so the copy
-                // does not animate itself away.
-                var animator = c as Animator;
-                if (animator != null) { ForceVisible(animator); continue; }
+                // An Animator stays; Show sets its "Visible" flag once the copy is
+                // active, so the copy does not animate itself away.
+                if (c is Animator) continue;
 
                 // DestroyImmediate, so the components are gone before the copy is activated in the
                 // same call.

@@ -438,6 +438,7 @@ namespace DraggableUI
 
             // The default is written directly, without clearing holdsPlacement; the finally
             // block's Apply then puts the placement back even when the action throws.
+            bool wasClamped = clampedPosition.HasValue;
             Write(Default.Position + GameOffset, Default.Scale);
             try
             {
@@ -445,9 +446,9 @@ namespace DraggableUI
             }
             finally
             {
-                // Applied without a clamp, so restoring never moves the element away from where it
-                // was before.
-                Apply(false);
+                // Clamped again only when it was clamped before, so restoring puts the element
+                // back where it was.
+                Apply(wasClamped);
             }
         }
 
@@ -477,7 +478,10 @@ namespace DraggableUI
                 return;
             }
 
-            Placement p = Current;
+            // The saved placement, not Current: a clamped position is for display only and is
+            // never saved.
+            Placement p;
+            if (!TryGetSaved(out p, false)) p = Default;
             p.Scale = ClampScale(scale);
             p.Frame = AnchorFrame.Of(Root);
             LayoutStore.Set(Key, p);

@@ -77,6 +77,9 @@ namespace DraggableUI.Tests
             host.Run("screen 1920 1080", "frames 3");
             Assert.Contains("HealthPanel: at (1780, 30) x1", host.Run("draggableui where"));
             Assert.Contains("hudroot/HealthPanel [1780, 30 140x140]", host.Run("show hudroot/HealthPanel"));
+            // Scaling a piece while it is clamped keeps its place in the layout.
+            host.Run("screen 800 600", "frames 3", "key F4", "mouse 700 100", "wheel 1", "key F4");
+            Assert.Contains("HealthPanel: at (653, 30) x1.05; default (30, 30) x1; layout entry (1780, 30) x1.05", host.Run("draggableui where"));
         }
 
         [Fact]
