@@ -112,7 +112,7 @@ namespace DraggableUI
                 {
                     // Shows a top-left message so the element has something visible while it is
                     // being placed.
-                    if (messageHud != null) messageHud.ShowMessage(MessageHud.MessageType.TopLeft, "DraggableUI preview", 0, null, true, false);
+                    if (messageHud != null) messageHud.ShowMessage(MessageHud.MessageType.TopLeft, EditMode.PreviewText, 0, null, true, false);
                 };
                 // The icon is only reported here; it keeps its place when the root moves.
                 if (messageHud.m_messageIcon != null && !messageHud.m_messageIcon.transform.IsChildOf(topLeftElement.Root))
@@ -125,7 +125,7 @@ namespace DraggableUI
                 centerElement.IsHiddenFunc = () => center == null ? true : center.canvasRenderer.GetAlpha() < 0.05f;
                 centerElement.PreviewAction = () =>
                 {
-                    if (messageHud != null) messageHud.ShowMessage(MessageHud.MessageType.Center, "DraggableUI preview", 0, null, true, false);
+                    if (messageHud != null) messageHud.ShowMessage(MessageHud.MessageType.Center, EditMode.PreviewText, 0, null, true, false);
                 };
             }
         }

@@ -62,7 +62,7 @@ namespace DraggableUI
             }
 
             RectTransform anchor = original.transform as RectTransform;
-            UiElement catalogued = ElementRegistry.Find("HotkeyBar");
+            UiElement catalogued = ElementRegistry.Find(ElementCatalog.HotkeyBarKey);
             // The bars are placed from the hotkey bar's catalogued default position and scale
             // rather than from where it currently sits.
             Vector2 basePosition = catalogued != null ? catalogued.Default.Position : anchor.anchoredPosition;
@@ -78,9 +78,9 @@ namespace DraggableUI
             // All three bars sit one element height plus RowGap below the hotkey bar.
             Vector2 drop = new Vector2(0f, -(elementHeight + RowGap));
 
-            arrows = Build(hudRoot, anchor, original, "DraggableUI_ArrowBar", basePosition + drop, scale, 3, ExtraSlots.ArrowKeys);
-            consumables = Build(hudRoot, anchor, original, "DraggableUI_ConsumableBar", basePosition + drop + new Vector2(barWidth + Gap, 0f), scale, 3, ExtraSlots.ConsumableKeys);
-            food = Build(hudRoot, anchor, original, "DraggableUI_FoodBar", basePosition + drop + new Vector2(2f * (barWidth + Gap), 0f), scale, 3, ExtraSlots.FoodKeys);
+            arrows = Build(hudRoot, anchor, original, "DraggableUI_ArrowBar", basePosition + drop, scale, ExtraSlots.ArrowSlotCount, ExtraSlots.ArrowKeys);
+            consumables = Build(hudRoot, anchor, original, "DraggableUI_ConsumableBar", basePosition + drop + new Vector2(barWidth + Gap, 0f), scale, ExtraSlots.ConsumableSlotCount, ExtraSlots.ConsumableKeys);
+            food = Build(hudRoot, anchor, original, "DraggableUI_FoodBar", basePosition + drop + new Vector2(2f * (barWidth + Gap), 0f), scale, ExtraSlots.FoodSlotCount, ExtraSlots.FoodKeys);
 
             // A bar the catalog rejects is destroyed and its field set to null, so Tick and
             // RefreshLabels skip it.

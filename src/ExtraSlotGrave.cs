@@ -15,7 +15,7 @@ namespace DraggableUI
             int restored = 0;
             // The six equipment cells are indices 0 to 5, in the same order as the cases in
             // WornOfKind.
-            for (int i = 0; i < 6; i++)
+            for (int i = 0; i < ExtraSlots.EquipmentSlotCount; i++)
             {
                 Vector2i cell = ExtraSlots.EquipmentCell(i);
                 ItemDrop.ItemData item = inventory.GetItemAt(cell.x, cell.y);

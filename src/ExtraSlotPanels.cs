@@ -65,16 +65,16 @@ namespace DraggableUI
             // window starts Gap to the right of the panel.
             equipment.anchoredPosition = new Vector2(Gap, 0f);
 
-            arrows = CreatePanel(player, "DraggableUI_ArrowPanel", 3, 1, HiddenSlot.CaptionFor(SlotKind.Arrow), captionModel);
+            arrows = CreatePanel(player, "DraggableUI_ArrowPanel", ExtraSlots.ArrowSlotCount, 1, HiddenSlot.CaptionFor(SlotKind.Arrow), captionModel);
             // Each window is pushed down by the heights of those above plus a Gap each. With a
             // space of 70, the equipment window is 160 by 230 and the arrow window is 108 high, so
             // the arrows sit at -238 and the consumables at -354.
             arrows.anchoredPosition = new Vector2(Gap, -(equipment.sizeDelta.y + Gap));
 
-            consumables = CreatePanel(player, "DraggableUI_ConsumablePanel", 3, 1, HiddenSlot.CaptionFor(SlotKind.Consumable), captionModel);
+            consumables = CreatePanel(player, "DraggableUI_ConsumablePanel", ExtraSlots.ConsumableSlotCount, 1, HiddenSlot.CaptionFor(SlotKind.Consumable), captionModel);
             consumables.anchoredPosition = new Vector2(Gap, -(equipment.sizeDelta.y + Gap + arrows.sizeDelta.y + Gap));
 
-            food = CreatePanel(player, "DraggableUI_FoodPanel", 3, 1, HiddenSlot.CaptionFor(SlotKind.Food), captionModel);
+            food = CreatePanel(player, "DraggableUI_FoodPanel", ExtraSlots.FoodSlotCount, 1, HiddenSlot.CaptionFor(SlotKind.Food), captionModel);
             food.anchoredPosition = new Vector2(Gap, -(equipment.sizeDelta.y + Gap + arrows.sizeDelta.y + Gap + consumables.sizeDelta.y + Gap));
 
             GameObject holder = new GameObject("DraggableUI_UnusedSlots", typeof(RectTransform));

@@ -789,7 +789,7 @@ namespace DraggableUI
             }
             // The size never goes below 6; for example a star size of 14 on an equipment cell
             // gives 9.
-            int size = Mathf.Max(6, Mathf.RoundToInt(Plugin.QualityStarSize.Value * scale));
+            int size = Mathf.Max(Plugin.MinQualityStarSize, Mathf.RoundToInt(Plugin.QualityStarSize.Value * scale));
             label.text = InventoryText(quality, size);
             label.color = StarColor;
             label.richText = true;

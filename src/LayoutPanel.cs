@@ -380,8 +380,7 @@ namespace DraggableUI
         private static string Cut(string text, string suffix)
         {
             // Matches the field's characterLimit, so a suggestion always fits the field.
-            const int max = 40;
-            int room = max - suffix.Length;
+            int room = LayoutStore.MaxNameLength - suffix.Length;
             // The text is cut, not the suffix, so the number stays; TrimEnd avoids a space before
             // it.
             return (text.Length > room ? text.Substring(0, room).TrimEnd() : text) + suffix;
@@ -494,7 +493,7 @@ namespace DraggableUI
             input.pointSize = FontSize;
             input.lineType = TMP_InputField.LineType.SingleLine;
             // Same limit as Cut in SuggestCopyName.
-            input.characterLimit = 40;  // one line
+            input.characterLimit = LayoutStore.MaxNameLength;  // one line
             input.richText = false;
             input.restoreOriginalTextOnEscape = false;
             input.customCaretColor = true;

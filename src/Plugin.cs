@@ -190,12 +190,12 @@ namespace DraggableUI
                 + "only with every one of those slots empty: the game drops items left in them on the ground at "
                 + "the next login, as it does with any item outside its grid. With BetterArchery installed, see "
                 + "UseBetterArcheryQuiver.");
-            ArrowSlotKeys = new ConfigEntry<KeyboardShortcut>[3];
-            ConsumableSlotKeys = new ConfigEntry<KeyboardShortcut>[3];
-            FoodSlotKeys = new ConfigEntry<KeyboardShortcut>[3];
+            ArrowSlotKeys = new ConfigEntry<KeyboardShortcut>[ExtraSlots.ArrowSlotCount];
+            ConsumableSlotKeys = new ConfigEntry<KeyboardShortcut>[ExtraSlots.ConsumableSlotCount];
+            FoodSlotKeys = new ConfigEntry<KeyboardShortcut>[ExtraSlots.FoodSlotCount];
             // Keys run Alpha1 + i, so slot 1 gets key 1, slot 2 key 2, slot 3 key 3, each behind
             // its own modifier: Alt for arrows, Ctrl for consumables, Shift for food.
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < ExtraSlots.ArrowSlotCount; i++)
             {
                 // Setting names are one-based: i = 0 yields "ArrowSlot1".
                 ArrowSlotKeys[i] = Config.Bind("ExtraSlots", "ArrowSlot" + (i + 1),
@@ -204,14 +204,14 @@ namespace DraggableUI
                     + "key again puts them away. A key the game uses on its own (1 to 8 are the hotbar) "
                     + "needs a modifier, which is then held while the game's key is skipped.");
             }
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < ExtraSlots.ConsumableSlotCount; i++)
             {
                 ConsumableSlotKeys[i] = Config.Bind("ExtraSlots", "ConsumableSlot" + (i + 1),
                     new KeyboardShortcut(KeyCode.Alpha1 + i, KeyCode.LeftControl),
                     "Drinks or uses what is in consumable slot " + (i + 1) + " (mead, potions; food has "
                     + "its own slots). Note that the game's crouch key is also Ctrl by default.");
             }
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < ExtraSlots.FoodSlotCount; i++)
             {
                 FoodSlotKeys[i] = Config.Bind("ExtraSlots", "FoodSlot" + (i + 1),
                     new KeyboardShortcut(KeyCode.Alpha1 + i, KeyCode.LeftShift),
