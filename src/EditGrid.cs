@@ -172,7 +172,7 @@ internal static class EditGrid
         if (Plugin.ShowGrid.Value)
         {
             // A floor of 10 keeps a tiny or zero config value from creating thousands of lines.
-            float spacing = Mathf.Max(10f, (float)Spacing);
+            float spacing = Mathf.Max(10f, Spacing);
             // Example: 1920 px wide at factor 1 with spacing 100 gives ceil(9.6) = 10, so 21
             // vertical lines from -1000 to +1000.
             int hEnd = Mathf.CeilToInt((Screen.width / sf) * 0.5f / spacing);    // lines cover canvas coordinates +-half the screen

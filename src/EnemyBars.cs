@@ -254,7 +254,7 @@ namespace DraggableUI
             float height = width * Plugin.EnemyBarHeightScale.Value;
 
             // either axis off 1 counts as a stretch; exactly 1 on both axes writes nothing
-            bool sized = width != 1f || !(height == 1f);
+            bool sized = width != 1f || height != 1f;
             bool hidden = Plugin.EnemyBarHideBackground.Value;
             bool numbers = Plugin.EnemyHealthNumbers.Value;
             int size = Plugin.EnemyHealthNumberSize.Value;

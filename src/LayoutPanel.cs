@@ -449,8 +449,7 @@ namespace DraggableUI
 
         private static TextMeshProUGUI LabelOf(Button button)
         {
-            var label = button.GetComponentInChildren<TextMeshProUGUI>(true);
-            return label;
+            return button.GetComponentInChildren<TextMeshProUGUI>(true);
         }
 
         // A background box with a transparent text area on top. The mask is what keeps a

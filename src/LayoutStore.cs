@@ -225,8 +225,7 @@ namespace DraggableUI
         }
         private static LayoutFile NewFile()
         {
-            var fresh = new LayoutFile { layouts = { [DefaultLayoutName] = new Dictionary<string, PlacementJson>() } };
-            return fresh;
+            return new LayoutFile { layouts = { [DefaultLayoutName] = new Dictionary<string, PlacementJson>() } };
         }
         private static List<string> SortedNames(LayoutFile source)
         {

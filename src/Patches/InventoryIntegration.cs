@@ -120,7 +120,7 @@ namespace DraggableUI.Patches
             }
             // Room is the free space in partial stacks plus a full stack per visible empty cell:
             // with 20 spare in stacks, 2 empty cells and a max stack of 50, room is 120.
-            int room = __instance.FindFreeStackSpace(item.m_shared.m_name, (float)item.m_worldLevel)
+            int room = __instance.FindFreeStackSpace(item.m_shared.m_name, item.m_worldLevel)
                 + ExtraSlots.VisibleEmptyCount(__instance) * item.m_shared.m_maxStackSize;
             __result = room >= stack;
         }
