@@ -319,16 +319,16 @@ namespace DraggableUI
 
         private static bool ReadSettings()
         {
-            bool parent = Plugin.ClockTwentyFourHour.Value;
+            bool twentyFour = Plugin.ClockTwentyFourHour.Value;
             int size = Plugin.ClockFontSize.Value;
             bool capt = Plugin.ClockCaptions.Value;
             // Returns true only on a change, and the first call always counts as one because
             // fields start at false and 0.
-            if (parent == twentyFourHour && size == fontSize && capt == captions)
+            if (twentyFour == twentyFourHour && size == fontSize && capt == captions)
             {
                 return false;
             }
-            twentyFourHour = parent;
+            twentyFourHour = twentyFour;
             fontSize = size;
             captions = capt;
             return true;

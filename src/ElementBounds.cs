@@ -408,8 +408,8 @@ namespace DraggableUI
                 {
                     case HorizontalAlignmentOptions.Right: x = maxX - pref.x; break;
                     case HorizontalAlignmentOptions.Center:
-                    // Other vertical modes that lie between top and bottom are treated as centred
-                    // here; this is an estimate, not TMP's exact layout.
+                    // Geometry is treated as centred too; this is an estimate, not TMP's exact
+                    // layout.
                     case HorizontalAlignmentOptions.Geometry: x = (minX + maxX - pref.x) * 0.5f; break;
                     default: x = minX; break;
                 }

@@ -192,9 +192,9 @@ namespace DraggableUI
             if (!ExtraSlots.Active || gui == null || grid == null || grid != gui.m_playerGrid || grid.m_inventory == null) return;
 
             // The grid itself only shows the visible rows.
-            RectTransform stretch = grid.m_gridRoot;
+            RectTransform gridRoot = grid.m_gridRoot;
             // The root is shrunk so that the moved hidden rows take no room in the grid.
-            if (stretch != null) stretch.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, ExtraSlots.BaseRows * grid.m_elementSpace);
+            if (gridRoot != null) gridRoot.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, ExtraSlots.BaseRows * grid.m_elementSpace);
 
             int columns = grid.m_inventory.GetWidth();
             List<InventoryElement> elements = grid.m_elements;
@@ -212,8 +212,8 @@ namespace DraggableUI
                 placed.Add(element);
 
                 // Elements are row-major. With 8 columns, element 42 is cell (2, 5).
-                HiddenSlot kind = ExtraSlots.SlotAt(i % columns, i / columns);
-                RectTransform panel = PanelFor(kind.Kind);
+                HiddenSlot slot = ExtraSlots.SlotAt(i % columns, i / columns);
+                RectTransform panel = PanelFor(slot.Kind);
                 if (panel == null)
                 {
                     element.gameObject.SetActive(false);
@@ -223,8 +223,8 @@ namespace DraggableUI
 
                 // Arrow, consumable and food cells run on one row, so their index is the
                 // column; only the equipment cells are laid out in two columns.
-                int cellX = kind.Kind == SlotKind.Equipment ? kind.Index % EquipmentColumns : kind.Index;
-                int cellY = kind.Kind == SlotKind.Equipment ? kind.Index / EquipmentColumns : 0;
+                int cellX = slot.Kind == SlotKind.Equipment ? slot.Index % EquipmentColumns : slot.Index;
+                int cellY = slot.Kind == SlotKind.Equipment ? slot.Index / EquipmentColumns : 0;
 
                 RectTransform rt = element.transform as RectTransform;
                 rt.SetParent(panel, false);
@@ -237,7 +237,7 @@ namespace DraggableUI
                 element.gameObject.SetActive(true);
 
                 TMP_Text text = SlotLabel.Find(element.gameObject);
-                if (text != null) SlotLabel.Style(text, space, kind.Label);
+                if (text != null) SlotLabel.Style(text, space, slot.Label);
             }
         }
 

@@ -22,10 +22,6 @@ namespace DraggableUI
         public UiElement Element;
 
         private const string CatcherName = "DraggableUI_DragCatcher";
-        /// <summary>
-        /// Not read anywhere in this class.
-        /// </summary>
-        private const float TightFraction = 0.95f;
 
         private bool pressed;
         private bool moved;
